@@ -1,0 +1,8 @@
+namespace Exocortex.DSP
+{
+	public enum FourierDirection
+	{
+		Forward = 1,
+		Backward = -1
+	}
+}

@@ -1,0 +1,8 @@
+public enum UnityWindowIdentifier
+{
+	MINI_CHAT_WINDOW,
+	MAXI_CHAT_WINDOW,
+	WHITEBOARD_TOOL_WINDOW,
+	GROUP_CREATION,
+	CONFIG
+}

@@ -1,0 +1,6 @@
+public enum VoiceChatCompression : byte
+{
+	Alaw,
+	AlawZlib,
+	Speex
+}

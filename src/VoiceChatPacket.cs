@@ -1,0 +1,10 @@
+public struct VoiceChatPacket
+{
+	public VoiceChatCompression Compression;
+
+	public int Length;
+
+	public byte[] Data;
+
+	public int NetworkId;
+}
