@@ -72,7 +72,7 @@ public class AvatarEventManager {
 	private void MoveToSpawnPoint(SFSObject param) {
 		try {
 			string name = param.GetUtfString("r");
-			if (name == "Arrivee") name = "Spawnpoint";
+			if (name == "Arrivee") name = "SpawnPoint";
 			else name = "Spawn"+name;
 			// save the new spawn point
 			ConnectionManager conn = ConnectionManager.Instance;

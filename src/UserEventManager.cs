@@ -13,6 +13,7 @@ using Sfs2X.Entities.Data;
 public class UserEventManager : IDisposable
 {
 	private Timer timerStayAlive;
+	private Timer timerPing;
     private bool pingOK;
     private short pingValue;
     private DateTime pingSendTime;
@@ -21,6 +22,7 @@ public class UserEventManager : IDisposable
 	{
 		pingOK = true;
 		timerStayAlive = new Timer(StayAlive, null, 0, 60000);
+		timerPing = new Timer(PingServer, null, 0, 5000);
 	}
 	
     /// <summary>
@@ -103,6 +105,11 @@ public class UserEventManager : IDisposable
 		{
 			timerStayAlive.Dispose();
 			timerStayAlive = null;
+		}
+		if (timerPing != null)
+		{
+			timerPing.Dispose();
+			timerPing = null;
 		}
 	}
 }

@@ -1,0 +1,105 @@
+// Test helper: a server stand-in on free ports, the game's web addresses proxied to it, and the
+// host running the client in this process.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using Server;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class Game : IDisposable
+{
+    // The web addresses of the game go through this proxy, pointed at each test's server.
+    private sealed class LocalProxy : IWebProxy
+    {
+        public Uri Target;
+        public ICredentials Credentials { get; set; }
+        public Uri GetProxy(Uri destination) { return Target; }
+        public bool IsBypassed(Uri host) { return false; }
+    }
+
+    private static readonly LocalProxy proxy = new LocalProxy();
+    private readonly string folder;
+
+    public GameServer Server { get; private set; }
+    public Host Host { get; private set; }
+
+    static Game()
+    {
+        HttpClient.DefaultProxy = proxy;
+    }
+
+    // serverIp: the address file's text, when it is not the server's own.
+    public Game(string serverIp = null)
+    {
+        if (serverIp != null)
+        {
+            folder = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+            Copy(Path.Combine(AppContext.BaseDirectory, "data"), Path.Combine(folder, "data"));
+            Directory.CreateDirectory(Path.Combine(folder, "www", "data"));
+            File.WriteAllText(Path.Combine(folder, "www", "data", "server_ip.txt"), serverIp);
+        }
+        Server = new GameServer(0, 0, folder);
+        Server.Start();
+        proxy.Target = new Uri("http://127.0.0.1:" + Server.HttpPort);
+        Host = new Host();
+        Host.Start();
+    }
+
+    public string Screen
+    {
+        get { return Host.Screen(); }
+    }
+
+    // Runs frames until the condition holds; false after maxFrames.
+    public bool Until(Func<bool> condition, int maxFrames = 500)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            Host.Step();
+            if (condition())
+            {
+                return true;
+            }
+            Thread.Sleep(2);
+        }
+        return false;
+    }
+
+    public bool UntilScreen(string text, int maxFrames = 500)
+    {
+        return Until(() => Host.Screen().Contains(text), maxFrames);
+    }
+
+    public void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            Host.Run(line);
+        }
+    }
+
+    public void Dispose()
+    {
+        Server.Stop();
+        Player.Reset();
+        ConnectionManager.nbConnexion = 0;
+        if (folder != null)
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    private static void Copy(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from))
+        {
+            File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+        }
+    }
+}
