@@ -89,6 +89,7 @@ public static class Scenes
         spawn.transform.position = new Vector3(0, GroundHeight, 0);
 
         GameObject ground = new GameObject("Ground");
+        ground.tag = "Ground";
         ground.transform.position = new Vector3(0, GroundHeight, 0);
         BoxCollider floor = ground.AddComponent<BoxCollider>();
         floor.size = new Vector3(1000, 0.01f, 1000);

@@ -502,7 +502,7 @@ public class ConnectionManager : MonoBehaviour {
 
     public void DisconnectSmartfox()
     {
-        if (smartFox != null && smartFox.IsConnected)
+        if (smartFox != null)
         {
             smartFox.RemoveAllEventListeners();
             if(extensionManager != null)

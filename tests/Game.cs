@@ -2,10 +2,15 @@
 // host running the client in this process.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
 using Server;
+using Sfs2X;
+using Sfs2X.Core;
+using Sfs2X.Entities.Data;
+using Sfs2X.Requests;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +80,41 @@ public sealed class Game : IDisposable
         return Until(() => Host.Screen().Contains(text), maxFrames);
     }
 
+    // Fills the login form and sends it.
+    public void Login(string name, string password)
+    {
+        Assert.True(UntilScreen("Mot de passe"), Screen);
+        Click(GUIFrame.Controls.First(c => c.kind == "TextField"));
+        Run("type " + name);
+        Click(GUIFrame.Controls.First(c => c.kind == "PasswordField"));
+        Run("type " + password, "press Connexion");
+    }
+
+    // Waits for the own avatar in Arrivee, then ends the intro with a key.
+    public GameObject EnterWorld()
+    {
+        Assert.True(Until(() => Application.loadedLevelName == "Arrivee" && GameObject.FindGameObjectsWithTag("Player").Length > 0), Screen);
+        Run("key Space 2", "wait 2");
+        return GameObject.FindGameObjectsWithTag("Player")[0];
+    }
+
+    public void Click(DrawnControl c)
+    {
+        Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "click {0} {1}", c.rect.x + c.rect.width / 2, c.rect.y + c.rect.height / 2));
+    }
+
+    // Another user, logged in straight through the client API.
+    public SmartFox Other(string name, string password)
+    {
+        SmartFox sfs = new SmartFox(false);
+        bool joined = false;
+        sfs.AddEventListener(SFSEvent.CONNECTION, e => sfs.Send(new LoginRequest(name, password, "Cathedrale", new SFSObject())));
+        sfs.AddEventListener(SFSEvent.ROOM_JOIN, e => joined = true);
+        sfs.Connect("127.0.0.1", Server.Port);
+        Assert.True(Until(() => { sfs.ProcessEvents(); return joined; }));
+        return sfs;
+    }
+
     public void Run(params string[] lines)
     {
         foreach (string line in lines)
@@ -87,6 +127,7 @@ public sealed class Game : IDisposable
     {
         Server.Stop();
         Player.Reset();
+        Device.Reset();
         ConnectionManager.nbConnexion = 0;
         if (folder != null)
         {
