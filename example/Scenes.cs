@@ -25,6 +25,12 @@ public static class Scenes
             if (skin == null)
             {
                 skin = new GUISkin();
+                skin.GetStyle("InteractionButton").fixedWidth = 100;
+                skin.GetStyle("InteractionButton").fixedHeight = 30;
+                foreach (string radio in new[] { "RadioON", "RadioOFF" })
+                {
+                    skin.GetStyle(radio).fixedWidth = skin.GetStyle(radio).fixedHeight = 20;
+                }
             }
             return skin;
         }
@@ -77,7 +83,7 @@ public static class Scenes
         map.title = new Texture2D(300, 40);
         map.icon = new Texture2D(33, 33);
 
-        Add<ParcoursManager>("ParcoursManager");
+        Add<ParcoursManager>("ParcoursManager").skin = Skin;
         Add<VoiceChatRecorder>("VoiceChat");
 
         Add<LoginInterface>("LoginInterface").skin = Skin;
@@ -87,6 +93,10 @@ public static class Scenes
     {
         GameObject spawn = new GameObject("SpawnPoint");
         spawn.transform.position = new Vector3(0, GroundHeight, 0);
+        // The rooms of the guided visits (data/events.txt) are this scene with their own spawn points.
+        new GameObject("Spawnvisite-choeur").transform.position = new Vector3(60, GroundHeight, 0);
+        new GameObject("Spawnvisite-nef").transform.position = new Vector3(0, GroundHeight, 30);
+        new GameObject("Spawnvisite-crypte").transform.position = new Vector3(-60, GroundHeight, 0);
 
         GameObject ground = new GameObject("Ground");
         ground.tag = "Ground";

@@ -197,7 +197,7 @@ public class VisitWindow
         {
             if (g.status == RoomFlag.CLOSED)
             {
-                break;
+                continue;
             }
 
             GUILayout.Space(5);

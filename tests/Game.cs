@@ -129,6 +129,7 @@ public sealed class Game : IDisposable
         Player.Reset();
         Device.Reset();
         ConnectionManager.nbConnexion = 0;
+        VisitWindow.currentEvent = null;
         if (folder != null)
         {
             Directory.Delete(folder, true);
