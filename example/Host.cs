@@ -68,6 +68,9 @@ public class Host
             case "touch":
                 Touch(w);
                 break;
+            case "drag":
+                Drag(new Vector2(F(w[1]), F(w[2])), new Vector2(F(w[3]), F(w[4])), w.Length > 5 ? I(w[5]) : 10);
+                break;
             case "key":
                 Hold(w.Length > 2 ? I(w[2]) : 1, () => Device.SetKey(Key(w[1]), true), () => Device.SetKey(Key(w[1]), false));
                 break;
@@ -91,7 +94,7 @@ public class Host
                 steps.Enqueue(() => { Quit = true; return false; });
                 break;
             default:
-                Console.WriteLine("? " + line + "  (click X Y | press TEXT | touch FRAMES X Y [X Y..] [move DX DY] | key NAME [FRAMES] | axis NAME VALUE [FRAMES] | type TEXT | enter | wait [FRAMES] | screen | quit)");
+                Console.WriteLine("? " + line + "  (click X Y | press TEXT | touch FRAMES X Y [X Y..] [move DX DY] | drag X1 Y1 X2 Y2 [FRAMES] | key NAME [FRAMES] | axis NAME VALUE [FRAMES] | type TEXT | enter | wait [FRAMES] | screen | quit)");
                 break;
         }
     }
@@ -152,6 +155,18 @@ public class Host
             steps.Enqueue(() => { Device.SetMouse(at[0], true); Device.SetTouches(at); return true; });
         }
         steps.Enqueue(() => { Device.SetMouse(Vector2.zero, false); Device.SetTouches(); return true; });
+    }
+
+    // drag X1 Y1 X2 Y2 [FRAMES]: the mouse button pressed at X1, Y1, moved to X2, Y2 over FRAMES frames, released there.
+    private void Drag(Vector2 from, Vector2 to, int frames)
+    {
+        for (int f = 0; f <= frames + 1; f++)
+        {
+            Vector2 g = from + (to - from) * Math.Min(1f, (float)f / frames);
+            Vector2 pos = new Vector2(g.x, UnityEngine.Screen.height - g.y);
+            bool down = f <= frames;
+            steps.Enqueue(() => { Device.SetMouse(pos, down); return true; });
+        }
     }
 
     private void Hold(int frames, Action press, Action release)

@@ -62,6 +62,7 @@ public static class Scenes
         ChatManager chat = Add<ChatManager>("ChatManager");
         chat.skin = Skin;
         chat.microImage = openedMicro;
+        chat.notificationSound = AudioClip.Create("notification", 2205, 1, 22050, false, false);
 
         Add<JavascriptHandler>("JavascriptHandler");
         Add<PopupManager>("PopupManager");

@@ -310,7 +310,7 @@ public class InteractiveUserList : System.IDisposable
             }
         }
 
-        GUILayout.EndHorizontal();
+        GUILayout.EndVertical();
         GUILayout.EndArea();
     }
 

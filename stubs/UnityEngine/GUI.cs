@@ -186,6 +186,27 @@ namespace UnityEngine
             return Click(id, position);
         }
 
+        public static bool Toggle(Rect position, bool value, string text)
+        {
+            int id = ++lastId;
+            Draw("Toggle", position, Text(text), skin.GetStyle("toggle"), value);
+            return Click(id, position) ? !value : value;
+        }
+
+        public delegate void WindowFunction(int id);
+
+        /// <summary>A window drawn in place (not on top, not draggable): its box and title, then func with GUI
+        /// coordinates from the window's corner and the layout starting under the title.</summary>
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
+        {
+            Box(clientRect, Text(text), skin.GetStyle("window"));
+            GUILayout.BeginArea(clientRect);
+            GUILayout.Space(20);
+            func(id);
+            GUILayout.EndArea();
+            return clientRect;
+        }
+
         public static int Toolbar(Rect position, int selected, string[] texts, GUIStyle style)
         {
             return Grid("Toolbar", position, selected, texts, Math.Max(1, texts.Length), style);

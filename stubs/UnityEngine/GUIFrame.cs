@@ -9,7 +9,7 @@ namespace UnityEngine
     public class DrawnControl
     {
         public Rect rect;
-        public string kind;      // Button, Label, Box, TextField, PasswordField, Slider, Toolbar, SelectionGrid, Texture
+        public string kind;      // Button, Label, Box, TextField, PasswordField, Slider, Toolbar, SelectionGrid, Toggle, Texture
         public string style;
         public string text;
         public string tooltip;

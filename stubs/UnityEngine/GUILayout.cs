@@ -223,6 +223,11 @@ namespace UnityEngine
             return GUI.Button(Place(content, style, options), content, style);
         }
 
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
+        {
+            return GUI.Toggle(Place(new GUIContent(text), GUI.skin.GetStyle("toggle"), options), value, text);
+        }
+
         public static string TextField(string text, params GUILayoutOption[] options)
         {
             return GUI.Edit("TextField", Place(new GUIContent(text), GUI.skin.textField, options), text, GUI.skin.textField, '\0');
