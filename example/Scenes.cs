@@ -181,6 +181,7 @@ public static class Scenes
         GameObject body = Child(avatar, "pCube1");
         Child(body, "AvatarName").AddComponent<TextMesh>();
         Child(body, "ControlVolume").AddComponent<Renderer>();
+        Child(body, name.EndsWith("Female") ? "Femme" : "Homme");
         return avatar.transform;
     }
 }

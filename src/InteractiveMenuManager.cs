@@ -198,6 +198,10 @@ public class InteractiveMenuManager : MonoBehaviour
                         }
                     }
                 }
+                else if (Physics.Raycast(mouseRay, out hit) && hit.transform.gameObject.tag == "Ground")
+                {
+                    myAvatar.MoveToPoint(hit.point);
+                }
             }
         }
     }
@@ -348,7 +352,7 @@ public class InteractiveMenuManager : MonoBehaviour
                 }
 
                 //compute in which area mouse click does not enable our avatar to move
-                lowerMenuArea = new Rect(Screen.width - left * width, y, 280, height);
+                lowerMenuArea = new Rect(Screen.width - left * width, y, left * width, height);
             }
             else
             {
@@ -376,7 +380,7 @@ public class InteractiveMenuManager : MonoBehaviour
                 }
 
                 //compute in which area mouse click does not enable our avatar to move
-                lowerMenuArea = new Rect(Screen.width - left * width, y, 240, height);
+                lowerMenuArea = new Rect(Screen.width - left * width, y, left * width, height);
             }
 
             visitWindow.Display(level);
@@ -392,7 +396,7 @@ public class InteractiveMenuManager : MonoBehaviour
             }
 
             //compute in which area mouse click does not enable our avatar to move
-            lowerMenuArea = new Rect(Screen.width - left * width, y, 240, height);
+            lowerMenuArea = new Rect(Screen.width - left * width, y, left * width, height);
         }
 
         config.Display();
