@@ -188,6 +188,13 @@ public class Host
                     go.transform.position.x, go.transform.position.y, go.transform.position.z,
                     go.transform.eulerAngles.y, go.animation.CurrentName,
                     micro != null && micro.gameObject.active ? (micro.renderer.material.mainTexture != null ? micro.renderer.material.mainTexture.name : "shown") : "hidden"));
+                foreach (SoundVolume meter in go.GetComponentsInChildren<SoundVolume>())
+                {
+                    if (meter.enabled)
+                    {
+                        s.AppendLine(string.Format(CultureInfo.InvariantCulture, "meter {0} level={1:0.00}", go.name, meter.GetComponent<MeshFilter>().mesh.uv[2].y));
+                    }
+                }
             }
             else if (go.GetComponent<Camera>() != null && go.GetComponent<Camera>().enabled)
             {

@@ -181,6 +181,10 @@ public static class Scenes
         GameObject body = Child(avatar, "pCube1");
         Child(body, "AvatarName").AddComponent<TextMesh>();
         Child(body, "ControlVolume").AddComponent<Renderer>();
+        GameObject meter = Child(body, "SoundVolume");
+        meter.AddComponent<MeshFilter>();
+        meter.AddComponent<Renderer>();
+        meter.AddComponent<SoundVolume>();
         return avatar.transform;
     }
 }

@@ -312,6 +312,7 @@ public class ConnectionManager : MonoBehaviour {
                     VoiceChatRecorder.Instance.Device = null;
                 }
                 VoiceChatRecorder.Instance.NetworkId = smartFox.MySelf.Id;
+                VoiceChatRecorder.Instance.NewSample -= NewAudioSample;
                 VoiceChatRecorder.Instance.NewSample += NewAudioSample;
                 VoiceChatRecorder.Instance.StartRecording();
             }
