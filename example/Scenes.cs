@@ -193,6 +193,10 @@ public static class Scenes
         Child(body, "AvatarName").AddComponent<TextMesh>();
         Child(body, "ControlVolume").AddComponent<Renderer>();
         Child(body, name.EndsWith("Female") ? "Femme" : "Homme");
+        GameObject meter = Child(body, "SoundVolume");
+        meter.AddComponent<MeshFilter>();
+        meter.AddComponent<Renderer>();
+        meter.AddComponent<SoundVolume>();
         return avatar.transform;
     }
 }
