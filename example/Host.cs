@@ -143,13 +143,18 @@ public class Host
         {
             fingers.Add(new Vector2(F(w[i]), F(w[i + 1])));
         }
-        Vector2 delta = i + 2 < w.Length ? new Vector2(F(w[i + 1]), F(w[i + 2])) : Vector2.zero;
+        // One move for all the fingers, or one a finger (a pinch).
+        List<Vector2> deltas = new List<Vector2>();
+        for (int j = i + 1; j + 1 < w.Length; j += 2)
+        {
+            deltas.Add(new Vector2(F(w[j]), F(w[j + 1])));
+        }
         for (int f = 0; f < frames; f++)
         {
             Vector2[] at = new Vector2[fingers.Count];
             for (int k = 0; k < at.Length; k++)
             {
-                Vector2 g = fingers[k] + delta * f;
+                Vector2 g = fingers[k] + (deltas.Count == 0 ? Vector2.zero : deltas[Math.Min(k, deltas.Count - 1)]) * f;
                 at[k] = new Vector2(g.x, UnityEngine.Screen.height - g.y);
             }
             steps.Enqueue(() => { Device.SetMouse(at[0], true); Device.SetTouches(at); return true; });
@@ -188,9 +193,10 @@ public class Host
             {
                 continue;
             }
-            s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0},{2:0},{3:0},{4:0}) style={5} text=\"{6}\"{7}",
+            s.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0},{2:0},{3:0},{4:0}) style={5} text=\"{6}\"{7}{8}{9}",
                 c.kind, c.rect.x, c.rect.y, c.rect.width, c.rect.height, c.style, c.text,
-                string.IsNullOrEmpty(c.tooltip) ? string.Empty : " tooltip=\"" + c.tooltip + "\""));
+                string.IsNullOrEmpty(c.tooltip) ? string.Empty : " tooltip=\"" + c.tooltip + "\"",
+                string.IsNullOrEmpty(c.image) ? string.Empty : " image=\"" + c.image + "\"", c.on ? " on" : string.Empty));
         }
         foreach (GameObject go in Player.AllObjects)
         {
@@ -210,6 +216,10 @@ public class Host
                         s.AppendLine(string.Format(CultureInfo.InvariantCulture, "meter {0} level={1:0.00}", go.name, meter.GetComponent<MeshFilter>().mesh.uv[2].y));
                     }
                 }
+            }
+            else if (go.guiText != null && go.guiText.enabled)
+            {
+                s.AppendLine("text " + go.name + " \"" + go.guiText.text + "\"");
             }
             else if (go.GetComponent<Camera>() != null && go.GetComponent<Camera>().enabled)
             {

@@ -83,6 +83,7 @@ public static class Scenes
         map.map = new Texture2D(1024, 768);
         map.title = new Texture2D(300, 40);
         map.icon = new Texture2D(33, 33);
+        map.icon.name = "MapIcon";
 
         Add<ParcoursManager>("ParcoursManager").skin = Skin;
         Add<VoiceChatRecorder>("VoiceChat");

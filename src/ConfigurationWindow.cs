@@ -164,16 +164,17 @@ public class ConfigurationWindow
         int val;
 
         GUI.Label(new Rect(zone.x + 20, y, 120, 20), "Volume sonore : ");
-        val = (int)(AudioListener.volume * 100);
+        val = (int)(AudioListener.volume * 100 + 0.5f);
         GUI.Label(new Rect(zone.x + 120, y, 95, 20), val + "%");
         val = (int)GUI.HorizontalSlider(new Rect(zone.x + zone.width - 170, y - 2, 150, 50), val, 0, 100);
-        if (val != (int)(AudioListener.volume * 100))
+        if (val != (int)(AudioListener.volume * 100 + 0.5f))
         {
             AudioListener.volume = Mathf.Clamp(val * 0.01f,0,1);
             if (AudioListener.volume < 0.01)
             {
                 AudioListener.volume = 0.0f;
             }
+            PlayerPrefs.SetFloat("Volume", AudioListener.volume);
         }
 
         y += 40;

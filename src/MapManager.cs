@@ -18,7 +18,7 @@ public class MapManager : MonoBehaviour
 
 	private List<PointOfInterest>	points;
 	private static MapManager       myInstance;
-	private Vector3       			lastPosition = Vector3.zero;
+	private Vector3       			lastPosition = Vector3.one * float.MaxValue;	// none yet, so an avatar at the origin gets its marker too
 	private float           		widthRatio;
 	private float           		heightRatio;
 	private Vector2         		avatarPosition;
