@@ -18,7 +18,15 @@ public class ChatTests
 
     private static string Text(SFSObject p, string key)
     {
-        return p.ContainsKey(key) ? p.GetUtfString(key) : string.Empty;
+        try
+        {
+            return p.ContainsKey(key) ? p.GetUtfString(key) : string.Empty;
+        }
+        catch (InvalidCastException)
+        {
+            // Voice packets (M.C) carry their sound under M as bytes.
+            return string.Empty;
+        }
     }
 
     // Logs in name (password = name) and sends V.C; each extension message it gets is noted as

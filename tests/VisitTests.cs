@@ -79,8 +79,7 @@ public class VisitTests
             game.Run("press VISITES", "wait 2");
             game.Click(GUIFrame.Controls.First(c => c.text == "Terminer"));
             Assert.True(received("P.C visite-choeur"));
-            Assert.True(game.UntilScreen("Visite de la nef"));
-            Assert.DoesNotContain("Visite du choeur", game.Screen);
+            Assert.True(game.Until(() => game.Screen.Contains("Visite de la nef") && !game.Screen.Contains("Visite du choeur")), game.Screen);
             visitor.Disconnect();
         }
     }
