@@ -40,12 +40,7 @@ public class ChatTests
             got.Add(name + " " + e.Params["cmd"] + " " + Text(p, "O") + ": " + Text(p, "M"));
             last[name + " " + e.Params["cmd"]] = p;
         });
-        SFSObject v = new SFSObject();
-        foreach (string k in new[] { "X", "Y", "Z", "A", "B", "C", "V", "R" })
-        {
-            v.PutFloat(k, k == "X" ? x : k == "Y" ? Scenes.GroundHeight : 0);
-        }
-        sfs.Send(new ExtensionRequest("V.C", v));
+        Game.ShowAvatar(sfs, x, 0);
         others.Add(sfs);
         Assert.True(game.UntilScreen("style=MenuUser text=\"" + name + "\""), game.Screen);
         return sfs;

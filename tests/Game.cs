@@ -115,6 +115,17 @@ public sealed class Game : IDisposable
         return sfs;
     }
 
+    // Another user shows its avatar to the room at x, z (V.C: the room's users create it).
+    public static void ShowAvatar(SmartFox sfs, float x, float z)
+    {
+        SFSObject v = new SFSObject();
+        foreach (string k in new[] { "X", "Y", "Z", "A", "B", "C", "V", "R" })
+        {
+            v.PutFloat(k, k == "X" ? x : k == "Y" ? Scenes.GroundHeight : k == "Z" ? z : 0);
+        }
+        sfs.Send(new ExtensionRequest("V.C", v));
+    }
+
     public void Run(params string[] lines)
     {
         foreach (string line in lines)

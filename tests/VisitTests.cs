@@ -29,14 +29,7 @@ public class VisitTests
         SFSObject join = new SFSObject();
         join.PutUtfString("r", room);
         sfs.Send(new ExtensionRequest("R.A", join));
-        SFSObject v = new SFSObject();
-        foreach (string k in new[] { "Y", "Z", "A", "B", "C", "V", "R" })
-        {
-            v.PutFloat(k, k == "Y" ? Scenes.GroundHeight : k == "Z" ? 30 : 0);
-        }
-        v.PutFloat("X", x);
-        v.PutLong("F", 0);
-        sfs.Send(new ExtensionRequest("V.C", v));
+        Game.ShowAvatar(sfs, x, 30);
     }
 
     private static Vector3 Position(string name)
