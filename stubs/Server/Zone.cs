@@ -269,6 +269,23 @@ namespace Server
             }
         }
 
+        // The admin's promotion, typed on the stand-in's console: U.B {i = level} to the connected user NAME.
+        public string Promote(string name, string level)
+        {
+            int i = Array.IndexOf(Levels, level);
+            lock (gate)
+            {
+                Session s = ByName(name);
+                if (s == null) return "[sfs] unknown user: " + name;
+                if (i < 0) return "[sfs] unknown level: " + level;
+                s.Level = i;
+                SFSObject o = new SFSObject();
+                o.PutByte("i", (byte)i);
+                Send(s, "U.B", o);
+                return "[sfs] " + name + " promoted to " + level;
+            }
+        }
+
         private void Join(Session s, string name)
         {
             Leave(s, true);
