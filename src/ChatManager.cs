@@ -113,7 +113,7 @@ public class ChatManager : MonoBehaviour
         {
             Send();
         }
-        if (showMicro && GUILayout.Button(new GUIContent(string.Empty, "Micro"), microActive ? "MicroOn" : "MicroOff", GUILayout.Width(30), GUILayout.Height(22)))
+        if (showMicro && GUILayout.Button(new GUIContent(string.Empty, microActive ? TooltipType.MAXI_MICRO_CLOSE : TooltipType.MAXI_MICRO_OPEN), microActive ? "MicroOn" : "MicroOff", GUILayout.Width(30), GUILayout.Height(22)))
         {
             SwitchMicro();
         }

@@ -8,6 +8,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using NSpeex;
+using UnityEngine;
 
 public static class VoiceChatCodec
 {
@@ -31,7 +32,7 @@ public static class VoiceChatCodec
             short[] pcm = VoiceChatShortPool.Instance.Get();
             for (int i = 0; i < sample.Length; i++)
             {
-                pcm[i] = (short)Math.Clamp(sample[i] * 32767f, -32768f, 32767f);
+                pcm[i] = (short)Mathf.Clamp(sample[i] * 32767f, -32768f, 32767f);
             }
             if (speexEncoder == null)
             {
@@ -44,7 +45,7 @@ public static class VoiceChatCodec
 
         for (int i = 0; i < sample.Length; i++)
         {
-            packet.Data[i] = ALawEncode((int)Math.Clamp(sample[i] * 32767f, -32768f, 32767f));
+            packet.Data[i] = ALawEncode((int)Mathf.Clamp(sample[i] * 32767f, -32768f, 32767f));
         }
 
         if (packet.Compression == VoiceChatCompression.AlawZlib)

@@ -231,19 +231,19 @@ public class ChatTests
         using (Game game = Enter("visiteur"))
         {
             SmartFox admin = Appear(game, "admin");
-            Assert.DoesNotContain(GUIFrame.Controls, c => c.tooltip == "Micro");
+            Assert.DoesNotContain(GUIFrame.Controls, c => c.tooltip == TooltipType.MAXI_MICRO_OPEN);
             SFSObject user = new SFSObject();
             user.PutInt("U", ConnectionManager.Instance.GetSFSClient.MySelf.Id);
             admin.Send(new ExtensionRequest("M.A", user));
             Assert.True(game.UntilScreen("style=MicroOff"));
-            game.Run("press Micro", "wait 2");
+            game.Run("press " + TooltipType.MAXI_MICRO_OPEN, "wait 2");
             Assert.True(VoiceChatRecorder.Instance.Transmit && ChatManager.Instance.IsMicroActive);
             Got(game, "admin M.D : ");
             Assert.True(last["admin M.D"].GetBool("m"));
             Assert.Contains("micro=openedMicro", game.Screen);
-
+            Assert.Contains(GUIFrame.Controls, c => c.tooltip == TooltipType.MAXI_MICRO_CLOSE);
             admin.Send(new ExtensionRequest("M.B", user));
-            Assert.True(game.Until(() => !GUIFrame.Controls.Any(c => c.tooltip == "Micro")));
+            Assert.True(game.Until(() => !GUIFrame.Controls.Any(c => c.style == "MicroOn" || c.style == "MicroOff")));
             Assert.False(VoiceChatRecorder.Instance.Transmit || ChatManager.Instance.IsMicroActive);
         }
     }

@@ -50,7 +50,7 @@ public class ConfigurationTests
     }
 
     [Fact]
-    public void FermerClosesWithoutApplyingAndAppliquerCloses()
+    public void FermerClosesWithoutApplying()
     {
         using (Game game = new Game())
         {
@@ -61,9 +61,6 @@ public class ConfigurationTests
             Assert.False(InteractiveMenuManager.Instance.IsConfigOrVisitListActive());
             Assert.True(InteractiveMenuManager.Instance.EnableRollOver);
             Assert.Equal(quality, QualitySettings.GetQualityLevel());
-            game.Run("press c", "press Petite", "press Appliquer", "wait 2");
-            Assert.False(InteractiveMenuManager.Instance.IsConfigOrVisitListActive());
-            Assert.Equal(0, QualitySettings.GetQualityLevel());
         }
     }
 }

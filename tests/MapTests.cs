@@ -16,8 +16,8 @@ public class MapTests
             game.Login("visiteur", "visiteur");
             GameObject avatar = game.EnterWorld();
             SmartFox other = game.Other("guide", "guide");
-            ISFSObject idle = null;
-            other.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => { if ((string)e.Params["cmd"] == "V.O") idle = (ISFSObject)e.Params["params"]; });
+            SFSObject idle = null;
+            other.AddEventListener(SFSEvent.EXTENSION_RESPONSE, e => { if ((string)e.Params["cmd"] == "V.O") idle = (SFSObject)e.Params["params"]; });
             game.Run("press a", "wait 2");
             Assert.Null(GameObject.Find("Joystick"));
             game.Run("press P", "wait 2");

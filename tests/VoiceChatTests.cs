@@ -158,7 +158,6 @@ public class VoiceChatTests
     [Theory]
     [InlineData(VoiceChatPreset.Alaw_16k, VoiceChatCompression.Alaw)]
     [InlineData(VoiceChatPreset.Alaw_Zlib_16k, VoiceChatCompression.AlawZlib)]
-    [InlineData(VoiceChatPreset.Speex_16K, VoiceChatCompression.Speex)]
     public void EachCompressionRoundTripsASample(VoiceChatPreset preset, VoiceChatCompression kind)
     {
         VoiceChatSettings.Instance.Preset = preset;

@@ -28,7 +28,6 @@ namespace Sfs2X.Core
         public const string LOGOUT = "logout";
         public const string ROOM_JOIN = "roomJoin";
         public const string ROOM_JOIN_ERROR = "roomJoinError";
-        public const string USER_ENTER_ROOM = "userEnterRoom";
         public const string USER_EXIT_ROOM = "userExitRoom";
         public const string USER_VARIABLES_UPDATE = "userVariablesUpdate";
         public const string EXTENSION_RESPONSE = "extensionResponse";

@@ -42,7 +42,6 @@ namespace Sfs2X.Entities
 
         public int Id { get; private set; }
         public string Name { get; private set; }
-        public List<User> UserList { get { lock (users) return new List<User>(users); } }
 
         public User GetUserById(int id) { lock (users) return users.Find(u => u.Id == id); }
         public User GetUserByName(string name) { lock (users) return users.Find(u => u.Name == name); }

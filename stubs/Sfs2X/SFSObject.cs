@@ -6,29 +6,7 @@ namespace Sfs2X.Entities.Data
 {
     public interface ISFSObject
     {
-        bool ContainsKey(string key);
-        int Size();
-        string[] GetKeys();
-        bool GetBool(string key);
-        byte GetByte(string key);
-        short GetShort(string key);
-        int GetInt(string key);
-        long GetLong(string key);
-        float GetFloat(string key);
-        string GetUtfString(string key);
-        string[] GetUtfStringArray(string key);
-        ByteArray GetByteArray(string key);
-        ISFSObject GetSFSObject(string key);
-        void PutBool(string key, bool value);
         void PutByte(string key, byte value);
-        void PutShort(string key, short value);
-        void PutInt(string key, int value);
-        void PutLong(string key, long value);
-        void PutFloat(string key, float value);
-        void PutUtfString(string key, string value);
-        void PutUtfStringArray(string key, string[] value);
-        void PutByteArray(string key, ByteArray value);
-        void PutSFSObject(string key, ISFSObject value);
     }
 
     // Keys are case-sensitive; a missing key throws KeyNotFoundException; a value is read back with the type it was put with.
@@ -36,7 +14,6 @@ namespace Sfs2X.Entities.Data
     {
         internal readonly Dictionary<string, object> data = new Dictionary<string, object>();
 
-        public static SFSObject NewInstance() { return new SFSObject(); }
         public bool ContainsKey(string key) { return data.ContainsKey(key); }
         public int Size() { return data.Count; }
         public string[] GetKeys() { return new List<string>(data.Keys).ToArray(); }

@@ -183,15 +183,12 @@ namespace Sfs2X
                     break;
                 case "lost":
                     type = SFSEvent.CONNECTION_LOST;
-                    p["reason"] = "unknown";
                     break;
                 case "login":
                     users.Clear();
                     MySelf = null;
                     MySelf = ReadUser((SFSObject)m.GetSFSObject("u"));
                     type = SFSEvent.LOGIN;
-                    p["user"] = MySelf;
-                    p["data"] = new SFSObject();
                     break;
                 case "loginError":
                 case "joinError":
@@ -205,16 +202,11 @@ namespace Sfs2X
                     foreach (string key in list.GetKeys()) room.AddUser(ReadUser((SFSObject)list.GetSFSObject(key)));
                     LastJoinedRoom = room;
                     type = SFSEvent.ROOM_JOIN;
-                    p["room"] = room;
                     break;
                 case "enter":
                     user = ReadUser((SFSObject)m.GetSFSObject("u"));
-                    if (LastJoinedRoom == null || LastJoinedRoom.Id != m.GetInt("r")) return null;
-                    LastJoinedRoom.AddUser(user);
-                    type = SFSEvent.USER_ENTER_ROOM;
-                    p["user"] = user;
-                    p["room"] = LastJoinedRoom;
-                    break;
+                    if (LastJoinedRoom != null && LastJoinedRoom.Id == m.GetInt("r")) LastJoinedRoom.AddUser(user);
+                    return null;
                 case "exit":
                     if (LastJoinedRoom == null || LastJoinedRoom.Id != m.GetInt("r")) return null;
                     if (!users.TryGetValue(m.GetInt("i"), out user)) return null;
@@ -222,7 +214,6 @@ namespace Sfs2X
                     if (!user.IsItMe) users.Remove(user.Id);
                     type = SFSEvent.USER_EXIT_ROOM;
                     p["user"] = user;
-                    p["room"] = LastJoinedRoom;
                     break;
                 case "vars":
                     if (!users.TryGetValue(m.GetInt("i"), out user)) return null;

@@ -11,7 +11,6 @@ namespace Sfs2X.Util
     {
         public ByteArray(byte[] bytes) { Bytes = bytes; }
         public byte[] Bytes { get; private set; }
-        public int Length { get { return Bytes.Length; } }
     }
 
     // Framing: a 4-byte length, then one SFSObject: entry count, then per entry a key, a type byte and the value.

@@ -118,19 +118,12 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
         public bool loop;
         private bool playing;
         private float startTime;
 
         /// <summary>True from Play until the clip's length has passed (forever when looping), or Stop.</summary>
         public bool isPlaying => playing && clip != null && (loop || Time.time - startTime < clip.length);
-
-        public float time
-        {
-            get { return isPlaying && clip.length > 0 ? (Time.time - startTime) % clip.length : 0f; }
-            set { startTime = Time.time - value; }
-        }
 
         /// <summary>Prints what it plays: AudioSource.Play name samples=N peak=P.</summary>
         public void Play()
@@ -212,16 +205,6 @@ namespace UnityEngine
                 r.active = false;
                 recordings.Remove(deviceName ?? string.Empty);
             }
-        }
-
-        public static bool IsRecording(string deviceName)
-        {
-            Recording r = Find(deviceName);
-            if (r != null)
-            {
-                Fill(r);
-            }
-            return r != null && r.active;
         }
 
         /// <summary>The frame the recording will write next, inside the clip.</summary>

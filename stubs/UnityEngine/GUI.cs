@@ -58,20 +58,17 @@ namespace UnityEngine
         internal static Vector2 origin;
         internal static Rect clip;
 
-        public static string tooltip { get; set; } = string.Empty;
-
         public static GUISkin skin
         {
             get { return skinValue != null ? skinValue : defaultSkin; }
             set { skinValue = value; }
         }
 
-        /// <summary>Fresh state for an OnGUI call (skin, clip); a new pass also resets the ids and the tooltip.</summary>
+        /// <summary>Fresh state for an OnGUI call (skin, clip); a new pass also resets the ids.</summary>
         internal static void Begin(bool pass)
         {
             if (pass)
             {
-                tooltip = string.Empty;
                 lastId = 0;
                 lastFieldId = 0;
             }
@@ -111,13 +108,9 @@ namespace UnityEngine
             return ToScreen(r).Contains(m) && clip.Contains(m);
         }
 
-        /// <summary>Notes the tooltip under the mouse and, in the Repaint pass, records the control.</summary>
+        /// <summary>In the Repaint pass, records the control.</summary>
         private static void Draw(string kind, Rect r, GUIContent content, GUIStyle style, bool on)
         {
-            if (content.tooltip != string.Empty && Hit(r))
-            {
-                tooltip = content.tooltip;
-            }
             Rect a = ToScreen(r);
             if (Event.current.type == EventType.Repaint && a.Overlaps(clip))
             {

@@ -71,7 +71,7 @@ namespace UnityEngine
 
     public struct Resolution
     {
-        public int width, height, refreshRate;
+        public int width, height;
     }
 
     /// <summary>The game window; the host sizes it with SetResolution (default 1024x768).</summary>
@@ -84,7 +84,7 @@ namespace UnityEngine
         /// <summary>The desktop's resolution, which a full-screen switch uses.</summary>
         public static Resolution currentResolution
         {
-            get { return new Resolution { width = 1024, height = 768, refreshRate = 60 }; }
+            get { return new Resolution { width = 1024, height = 768 }; }
         }
 
         public static void SetResolution(int width, int height, bool fullscreen)

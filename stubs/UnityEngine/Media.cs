@@ -48,8 +48,6 @@ namespace UnityEngine
         private List<AnimationState> states = new List<AnimationState>();
         private AnimationState current;
 
-        public AnimationState this[string name] => State(name);
-
         /// <summary>For the host's screen: the clip playing (the one started last), or "" when none plays.</summary>
         public string CurrentName
         {
@@ -61,7 +59,6 @@ namespace UnityEngine
         }
 
         public bool isPlaying => states.Exists(delegate(AnimationState s) { return s.enabled; });
-        public bool IsPlaying(string name) => states.Exists(delegate(AnimationState s) { return s.enabled && s.clipName == name; });
         public void CrossFade(string name) => Play(name);
         public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
 
@@ -216,10 +213,6 @@ namespace UnityEngine
             ((Renderer)copy).enabled = enabled;
             ((Renderer)copy).mat = mat != null ? new Material(mat) : null;
         }
-    }
-
-    public class MeshRenderer : Renderer
-    {
     }
 
     public class Mesh : Object

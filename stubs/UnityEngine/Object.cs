@@ -87,7 +87,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; private set; }
-        public bool activeSelf => activeFlag;
         public bool activeInHierarchy => activeFlag && (transform.parentT == null || transform.parentT.go.activeInHierarchy);
 
         /// <summary>True when the engine sends messages to this object: alive, in the scene (not a prefab) and active.</summary>
@@ -245,22 +244,11 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            this.seconds = seconds;
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal IEnumerator routine;
         internal object waitingFor;
-        internal float resumeTime;
         internal int resumeFrame;
         internal bool done;
     }

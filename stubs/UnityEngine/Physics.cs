@@ -29,8 +29,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
-        public float distance;
         public Collider collider;
 
         public Transform transform => collider != null ? collider.transform : null;
@@ -38,21 +36,17 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
-        public bool isTrigger;
     }
 
-    /// <summary>An axis-aligned box: center and size in the transform's space, rotation ignored.</summary>
+    /// <summary>An axis-aligned box of that size around the transform's position, rotation ignored.</summary>
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         internal void WorldBox(out Vector3 min, out Vector3 max)
         {
-            Vector3 c = transform.TransformPoint(center);
-            Vector3 s = Vector3.Scale(transform.lossyScale, size) * 0.5f;
-            s = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z));
+            Vector3 c = transform.position;
+            Vector3 s = size * 0.5f;
             min = c - s;
             max = c + s;
         }
@@ -60,11 +54,7 @@ namespace UnityEngine
 
     public class ControllerColliderHit
     {
-        public CharacterController controller;
-        public Collider collider;
         public GameObject gameObject;
-        public Vector3 point;
-        public Vector3 normal;
     }
 
     /// <summary>A body of radius and height standing on the object's position (its feet). It never goes below the
@@ -76,11 +66,9 @@ namespace UnityEngine
         public bool detectCollisions = true;
         private bool grounded;
         private CollisionFlags flags;
-        private Vector3 vel;
 
         public bool isGrounded => grounded;
         public CollisionFlags collisionFlags => flags;
-        public Vector3 velocity => vel;
 
         public CollisionFlags Move(Vector3 motion)
         {
@@ -95,7 +83,7 @@ namespace UnityEngine
             if (box != null)
             {
                 f |= CollisionFlags.Sides;
-                hits.Add(new ControllerColliderHit { controller = this, collider = box, gameObject = box.gameObject, point = side, normal = -new Vector3(motion.x, 0, motion.z).normalized });
+                hits.Add(new ControllerColliderHit { gameObject = box.gameObject });
             }
             else
             {
@@ -109,11 +97,10 @@ namespace UnityEngine
                 f |= CollisionFlags.Below;
                 if (ground != null)
                 {
-                    hits.Add(new ControllerColliderHit { controller = this, collider = ground.GetComponent<Collider>(), gameObject = ground, point = up, normal = Vector3.up });
+                    hits.Add(new ControllerColliderHit { gameObject = ground });
                 }
             }
             transform.position = up;
-            vel = Time.deltaTime > 0 ? (up - start) / Time.deltaTime : Vector3.zero;
             flags = f;
             grounded = (f & CollisionFlags.Below) != 0;
             foreach (ControllerColliderHit hit in hits)
@@ -128,7 +115,7 @@ namespace UnityEngine
         {
             foreach (BoxCollider box in Physics.Boxes(~0))
             {
-                if (box.gameObject == ground || box.isTrigger || box.transform.root == transform.root)
+                if (box.gameObject == ground || box.transform.root == transform.root)
                 {
                     continue;
                 }
@@ -162,17 +149,14 @@ namespace UnityEngine
                 {
                     foreach (BoxCollider box in go.GetComponents<BoxCollider>())
                     {
-                        if (box.enabled)
-                        {
-                            yield return box;
-                        }
+                        yield return box;
                     }
                 }
             }
         }
 
-        /// <summary>Nearest hit among the box colliders of the mask's layers and, when the Ground object has an
-        /// enabled collider, the ground plane.</summary>
+        /// <summary>Nearest hit among the box colliders of the mask's layers and, when the Ground object has a
+        /// collider, the ground plane.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = new RaycastHit();
@@ -181,33 +165,32 @@ namespace UnityEngine
             GameObject ground = Ground();
             foreach (BoxCollider box in Boxes(layerMask))
             {
-                Vector3 min, max, normal;
+                Vector3 min, max;
                 float t;
                 box.WorldBox(out min, out max);
-                if (box.gameObject != ground && !box.isTrigger && HitBox(ray, min, max, best, out t, out normal))
+                if (box.gameObject != ground && HitBox(ray, min, max, best, out t))
                 {
                     best = t;
                     found = true;
-                    hitInfo = new RaycastHit { point = ray.GetPoint(t), normal = normal, distance = t, collider = box };
+                    hitInfo = new RaycastHit { point = ray.GetPoint(t), collider = box };
                 }
             }
             Collider groundCollider = ground != null ? ground.GetComponent<Collider>() : null;
-            if (groundCollider != null && groundCollider.enabled && ((1 << ground.layer) & layerMask) != 0 && ray.direction.y != 0f)
+            if (groundCollider != null && ((1 << ground.layer) & layerMask) != 0 && ray.direction.y != 0f)
             {
                 float t = (GroundHeight(ground) - ray.origin.y) / ray.direction.y;
                 if (t >= 0f && t <= best)
                 {
                     found = true;
-                    hitInfo = new RaycastHit { point = ray.GetPoint(t), normal = Vector3.up, distance = t, collider = groundCollider };
+                    hitInfo = new RaycastHit { point = ray.GetPoint(t), collider = groundCollider };
                 }
             }
             return found;
         }
 
-        private static bool HitBox(Ray ray, Vector3 min, Vector3 max, float maxDistance, out float tmin, out Vector3 normal)
+        private static bool HitBox(Ray ray, Vector3 min, Vector3 max, float maxDistance, out float tmin)
         {
             tmin = 0f;
-            normal = Vector3.zero;
             float tmax = maxDistance;
             int axis = -1;
             for (int i = 0; i < 3; i++)
@@ -222,8 +205,7 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (min[i] - o) / d, t2 = (max[i] - o) / d;
-                bool swap = t1 > t2;
-                if (swap)
+                if (t1 > t2)
                 {
                     float tmp = t1;
                     t1 = t2;
@@ -233,8 +215,6 @@ namespace UnityEngine
                 {
                     tmin = t1;
                     axis = i;
-                    normal = Vector3.zero;
-                    normal[i] = swap ? 1f : -1f;
                 }
                 tmax = Math.Min(tmax, t2);
                 if (tmin > tmax)
@@ -249,8 +229,6 @@ namespace UnityEngine
     public struct NavMeshHit
     {
         public Vector3 position;
-        public float distance;
-        public bool hit;
     }
 
     /// <summary>The walkable surface is the ground plane.</summary>
@@ -266,8 +244,6 @@ namespace UnityEngine
                 return false;
             }
             hit.position = new Vector3(sourcePosition.x, y, sourcePosition.z);
-            hit.distance = d;
-            hit.hit = true;
             return true;
         }
     }
@@ -319,7 +295,6 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float depth;
 
         /// <summary>The camera being rendered: during OnGUI the main camera, during OnPostRender that camera; else null.</summary>
         public static Camera current { get; internal set; }

@@ -63,7 +63,7 @@ namespace UnityEngine
             Call("LateUpdate", null);
             Camera.current = Camera.main;
             GUIFrame.Run(delegate { Call("OnGUI", null, GUIFrame.BeginOnGUI); });
-            foreach (Camera cam in objects.Select(go => go.GetComponent<Camera>()).Where(c => c != null && c.enabled && c.go.Live).OrderBy(c => c.depth).ToArray())
+            foreach (Camera cam in objects.Select(go => go.GetComponent<Camera>()).Where(c => c != null && c.enabled && c.go.Live).ToArray())
             {
                 Camera.current = cam;
                 Call("OnPostRender", cam.go);
@@ -97,7 +97,6 @@ namespace UnityEngine
             pendingLevel = null;
             Errors.Clear();
             Time.Reset();
-            Application.loadedLevel = 0;
             Application.loadedLevelName = null;
             AudioListener.volume = 1f;
             PlayerPrefs.Reset();
@@ -131,7 +130,6 @@ namespace UnityEngine
                     DestroyNow(go);
                 }
             }
-            Application.loadedLevel = index;
             Application.loadedLevelName = name;
             deferred.Clear();
             building = true;
@@ -533,12 +531,12 @@ namespace UnityEngine
         }
 
         // Runs to the first yield now; then each frame after Update when what it waits for is over: null (the next
-        // frame), WaitForSeconds, a WWW (done), a Coroutine (finished), an IEnumerator (run nested first).
+        // frame), a WWW (done), a Coroutine (finished).
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Coroutine co = new Coroutine();
             co.owner = owner;
-            co.stack.Push(routine);
+            co.routine = routine;
             coroutines.Add(co);
             Advance(co);
             return co;
@@ -555,43 +553,27 @@ namespace UnityEngine
 
         private static void Advance(Coroutine co)
         {
-            while (!co.done)
+            bool more = false;
+            try
             {
-                IEnumerator top = co.stack.Peek();
-                bool more = false;
-                try
-                {
-                    more = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Report(e, co.owner.GetType().Name + " coroutine");
-                    co.stack.Clear();
-                }
-                if (co.done)
-                {
-                    return;
-                }
-                if (!more)
-                {
-                    if (co.stack.Count > 0)
-                    {
-                        co.stack.Pop();
-                    }
-                    co.done = co.stack.Count == 0;
-                    continue;
-                }
-                co.waitingFor = top.Current;
-                if (co.waitingFor is IEnumerator)
-                {
-                    co.stack.Push((IEnumerator)co.waitingFor);
-                    continue;
-                }
-                co.resumeFrame = Time.frameCount + 1;
-                co.resumeTime = co.waitingFor is WaitForSeconds ? Time.time + ((WaitForSeconds)co.waitingFor).seconds : 0f;
+                more = co.routine.MoveNext();
+            }
+            catch (Exception e)
+            {
+                Report(e, co.owner.GetType().Name + " coroutine");
+            }
+            if (co.done)
+            {
                 return;
             }
-            coroutines.Remove(co);
+            if (!more)
+            {
+                co.done = true;
+                coroutines.Remove(co);
+                return;
+            }
+            co.waitingFor = co.routine.Current;
+            co.resumeFrame = Time.frameCount + 1;
         }
 
         private static void StepCoroutines()
@@ -605,8 +587,7 @@ namespace UnityEngine
                     continue;
                 }
                 object w = co.waitingFor;
-                bool ready = w is WaitForSeconds ? Time.time >= co.resumeTime
-                    : w is WWW ? ((WWW)w).isDone
+                bool ready = w is WWW ? ((WWW)w).isDone
                     : w is Coroutine ? ((Coroutine)w).done
                     : Time.frameCount >= co.resumeFrame;
                 if (!co.done && ready)

@@ -40,7 +40,6 @@ namespace UnityEngine
 
     public enum UserAuthorization
     {
-        WebCam = 1,
         Microphone = 2,
     }
 
@@ -50,7 +49,6 @@ namespace UnityEngine
 
         public static bool runInBackground { get; set; }
         public static string loadedLevelName { get; internal set; }
-        public static int loadedLevel { get; internal set; }
 
         /// <summary>Swaps the scene at the end of the frame (see Player).</summary>
         public static void LoadLevel(string name) => Player.LoadLevel(name);
@@ -75,7 +73,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine("Debug.Log " + message);
-        public static void LogWarning(object message) => Console.WriteLine("Debug.LogWarning " + message);
         public static void LogError(object message) => Console.WriteLine("Debug.LogError " + message);
     }
 
@@ -97,26 +94,25 @@ namespace UnityEngine
     /// <summary>Kept in a text file: UNITY_PLAYERPREFS, else playerprefs.txt in the current directory; written on each Set.</summary>
     public static class PlayerPrefs
     {
-        private static Dictionary<string, object> values;
+        private static Dictionary<string, float> values;
 
         private static string FilePath => Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS") is string p && p.Length > 0 ? p : "playerprefs.txt";
 
-        // One line per key: type (i, f, s), key and value, tab-separated, the key and value URI-escaped.
-        private static Dictionary<string, object> Values
+        // One line per key: key (URI-escaped) and value, tab-separated.
+        private static Dictionary<string, float> Values
         {
             get
             {
                 if (values == null)
                 {
-                    values = new Dictionary<string, object>();
+                    values = new Dictionary<string, float>();
                     foreach (string line in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
                     {
                         string[] f = line.Split('\t');
-                        string v = f.Length == 3 ? Uri.UnescapeDataString(f[2]) : null;
-                        if (v != null)
+                        float v;
+                        if (f.Length == 2 && float.TryParse(f[1], NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                         {
-                            values[Uri.UnescapeDataString(f[1])] = f[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture)
-                                : f[0] == "f" ? (object)float.Parse(v, CultureInfo.InvariantCulture) : v;
+                            values[Uri.UnescapeDataString(f[0])] = v;
                         }
                     }
                 }
@@ -125,34 +121,20 @@ namespace UnityEngine
         }
 
         internal static void Reset() => values = null;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
-        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-        public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetString(string key, string value) => Set(key, value);
 
-        private static T Get<T>(string key, T defaultValue)
+        public static float GetFloat(string key, float defaultValue = 0f)
         {
-            object v;
-            return Values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
+            float v;
+            return Values.TryGetValue(key, out v) ? v : defaultValue;
         }
 
-        private static void Set(string key, object value)
+        public static void SetFloat(string key, float value)
         {
             Values[key] = value;
-            Save();
-        }
-
-        public static void Save()
-        {
             StringBuilder s = new StringBuilder();
-            foreach (KeyValuePair<string, object> kv in Values)
+            foreach (KeyValuePair<string, float> kv in Values)
             {
-                string type = kv.Value is int ? "i" : kv.Value is float ? "f" : "s";
-                s.Append(type).Append('\t').Append(Uri.EscapeDataString(kv.Key)).Append('\t')
-                    .Append(Uri.EscapeDataString(Convert.ToString(kv.Value, CultureInfo.InvariantCulture))).Append('\n');
+                s.Append(Uri.EscapeDataString(kv.Key)).Append('\t').Append(kv.Value.ToString(CultureInfo.InvariantCulture)).Append('\n');
             }
             File.WriteAllText(FilePath, s.ToString());
         }

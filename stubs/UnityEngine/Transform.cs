@@ -1,38 +1,18 @@
-// Stand-in for the Unity engine (UnityEngine): Transform, the position/rotation/scale hierarchy.
+// Stand-in for the Unity engine (UnityEngine): Transform, the position/rotation hierarchy.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentT;
         internal readonly List<Transform> children = new List<Transform>();
         private Vector3 localPos;
         private Quaternion localRot = Quaternion.identity;
-        private Vector3 localScl = Vector3.one;
 
         internal Transform()
         {
-        }
-
-        public Vector3 localPosition
-        {
-            get { return localPos; }
-            set { localPos = value; }
-        }
-
-        public Quaternion localRotation
-        {
-            get { return localRot; }
-            set { localRot = value; }
-        }
-
-        public Vector3 localScale
-        {
-            get { return localScl; }
-            set { localScl = value; }
         }
 
         public Vector3 position
@@ -50,10 +30,8 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 lossyScale => parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl);
         public Vector3 forward => rotation * Vector3.forward;
         public Transform root => parentT == null ? this : parentT.root;
 
@@ -97,8 +75,6 @@ namespace UnityEngine
             }
         }
 
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-
         /// <summary>The child with that name, or the descendant at that path ("a/b/c"); null if none.</summary>
         public Transform Find(string name)
         {
@@ -119,14 +95,13 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p)
         {
-            Vector3 local = localPos + localRot * Vector3.Scale(localScl, p);
+            Vector3 local = localPos + localRot * p;
             return parentT == null ? local : parentT.TransformPoint(local);
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
-            Vector3 v = Quaternion.Inverse(localRot) * ((parentT == null ? p : parentT.InverseTransformPoint(p)) - localPos);
-            return new Vector3(v.x / localScl.x, v.y / localScl.y, v.z / localScl.z);
+            return Quaternion.Inverse(localRot) * ((parentT == null ? p : parentT.InverseTransformPoint(p)) - localPos);
         }
 
         /// <summary>Turns by Euler angles around the object's own axes.</summary>
@@ -147,7 +122,6 @@ namespace UnityEngine
             Transform t = (Transform)copy;
             t.localPos = localPos;
             t.localRot = localRot;
-            t.localScl = localScl;
         }
     }
 }
