@@ -162,23 +162,24 @@ public class AnimateMyAvatar : MonoBehaviour
 	
 	void Update()
 	{
-			// Camera.current can be null outside rendering, so the name tag and mic icon only turn
-			// to face the camera when one exists.
-			if(Camera.current!=null)
+			// Camera.current is null outside rendering, so the name tag and mic icon turn to face the
+			// main camera, when one exists.
+			if(Camera.main!=null)
 			{
-				nameObject.transform.LookAt(Camera.current.transform);
+				nameObject.transform.LookAt(Camera.main.transform);
 				if(useMicro)
 				{
-					pictoMicro.transform.LookAt(Camera.current.transform);					
+					pictoMicro.transform.LookAt(Camera.main.transform);					
 				}
 			}
 			
 			if(navAgent.enabled)
 			{//goto or follow
-				// The agent has arrived within 0.1 units: a plain goto ends with an idle report,
-				// while a follow takes a new destination at the target's current position, so the
-				// follower catches up in hops rather than tracking the target every frame.
-				if(navAgent.remainingDistance<=0.1) 
+				// The path is computed and the agent has arrived within 0.1 units: a plain goto ends
+				// with an idle report, while a follow takes a new destination at the target's current
+				// position, so the follower catches up in hops rather than tracking the target every
+				// frame.
+				if(!navAgent.pathPending && navAgent.remainingDistance<=0.1) 
 				{
 					if(follow==null)
 					{
@@ -202,6 +203,7 @@ public class AnimateMyAvatar : MonoBehaviour
 				else if(Input.GetAxis("Vertical")!=0.0f || Input.GetAxis("Horizontal")!=0.0f)
 				{
 					navAgent.enabled=false;
+					follow=null;
 				}
 				else
 				{
@@ -435,14 +437,15 @@ public class AnimateMyAvatar : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Snaps the avatar to a given pose, ends flight, reports idle and resets the delta baseline,
-	/// so the next input is sent as a fresh start.
+	/// Snaps the avatar to a given pose, ends flight and any follow, reports idle and resets the
+	/// delta baseline, so the next input is sent as a fresh start.
 	/// </summary>
 	public void LetsGoIdle(Vector3 position, Quaternion quat)
 	{		
 		Transform theChair=transform;
 		isFlying=false;
 		navAgent.enabled=false;
+		follow=null;
 		transform.position=position;
 		transform.rotation=quat;
 		
@@ -457,14 +460,15 @@ public class AnimateMyAvatar : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Same idle report and baseline reset as the overload above, but the pose and the flying flag
-	/// stay as they are.
+	/// Same idle report, end of follow and baseline reset as the overload above, but the pose and
+	/// the flying flag stay as they are.
 	/// </summary>
 	public void LetsGoIdle()
 	{	
 		
 		Transform theChair=transform;
 		navAgent.enabled=false;
+		follow=null;
 		
 		if(ConnectionManager.Instance.GetExtensionManager!=null)
 		ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(theChair.position,theChair.rotation);
@@ -814,13 +818,13 @@ public class AnimateMyAvatar : MonoBehaviour
     {
 		if(isFlying==false)
 		{
-			// Only the first controller hit after flight has ended is checked, and its tag decides
-			// whether click-to-move is allowed again.
+			// After flight has ended, the first controller hit on a Ground-tagged object allows
+			// click-to-move again.
 			if(changedGround && !enablePath)
 			{
-				changedGround=false;
 				if(hit.gameObject.tag=="Ground")
 				{
+					changedGround=false;
 					enablePath=true;
 				}
 			}

@@ -5,7 +5,7 @@
  * last codes keep driving the CharacterController, so the avatar keeps walking, turning or flying
  * until a new order changes them. A "D" order hands control to the NavMeshAgent, and any later
  * order with another letter takes it back. Each step also turns the name tag and the microphone
- * icon toward the rendering camera.
+ * icon toward the main camera.
  */
 using UnityEngine;
 using System.Collections;
@@ -98,10 +98,10 @@ public class AnimateRemoteAvatar : MonoBehaviour {
 	}
 	
 	void FixedUpdate() {
-		if (Camera.current != null) {
-			nameObject.transform.LookAt(Camera.current.transform);
+		if (Camera.main != null) {
+			nameObject.transform.LookAt(Camera.main.transform);
 			if (useMicro) {
-				pictoMicro.transform.LookAt(Camera.current.transform);
+				pictoMicro.transform.LookAt(Camera.main.transform);
 			}
 		}
 		
@@ -128,8 +128,8 @@ public class AnimateRemoteAvatar : MonoBehaviour {
 		string expectedAnimation = currentAnimation; //Default is no change
 		if (noOrders) {
 			// While the agent follows a path and no new order has arrived, the agent alone moves
-			// the avatar.
-			if (navAgent.enabled) {
+			// the avatar; a seated avatar stays as it sat.
+			if (navAgent.enabled || currentAnimation == "sit") {
 				return;
 			}
 		
@@ -233,7 +233,7 @@ public class AnimateRemoteAvatar : MonoBehaviour {
 			// On foot, gravity keeps pulling y down so the controller holds the avatar against the
 			// ground.
 			if (!isFlying) {
-				moveDirection.y -= gravity;
+				moveDirection.y -= gravity * delta;
 			}
 			
 			controller.Move(moveDirection * delta);

@@ -75,7 +75,7 @@ public abstract class BaseChat
                                         try
                                         {
                                                 txt = msg.Message;
-                                                if (Input.GetMouseButtonDown(0))
+                                                if (Input.GetMouseButtonDown(0) && GUILayoutUtility.GetLastRect().Contains(Event.current.mousePosition))
                                                 {
                                                         int substringPosition = style.GetCursorStringIndex(GUILayoutUtility.GetLastRect(), new GUIContent(txt), Event.current.mousePosition);
                                                         if (txt[substringPosition] != ' ')
@@ -106,7 +106,7 @@ public abstract class BaseChat
                                         try
                                         {
                                                 txt = msg.Message;
-                                                if (Input.GetMouseButtonDown(0))
+                                                if (Input.GetMouseButtonDown(0) && GUILayoutUtility.GetLastRect().Contains(Event.current.mousePosition))
                                                 {
                                                         int substringPosition = style.GetCursorStringIndex(GUILayoutUtility.GetLastRect(), new GUIContent(txt), Event.current.mousePosition);
                                                         if (txt[substringPosition] != ' ')

@@ -1,5 +1,5 @@
 /*
- * Turns this object toward the main camera after that camera renders.
+ * Turns this object toward the main camera each frame, after the updates.
  */
 using UnityEngine;
 
@@ -9,8 +9,8 @@ public class Billboard : MonoBehaviour {
 
 	}
 	
-	void OnPostRender() {
-		if (Camera.current == Camera.main) {
+	void LateUpdate() {
+		if (Camera.main != null) {
 			transform.LookAt(Camera.main.transform);
 		}
 	}

@@ -119,7 +119,7 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
       else {
         prout += Time.deltaTime * speed;
       }
-      float rate = prout/dist;
+      float rate = dist > 0.0f ? prout/dist : 1.0f;
       smoothChange(savePos,posidep,saveRot,rotdep,rate);
     }
     else {  // Move / resume to a set camera position and values
@@ -283,11 +283,15 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
       if(objet == "avatar") {      
         posidep = avatarPos;
         rotdep = avatarRot;
-        savePos = transform.position;
-        saveRot = transform.rotation;
-        target = t;
-        saveTarget = t;
       }
+      else {
+        posidep = t.position;
+        rotdep = t.rotation;
+      }
+      savePos = transform.position;
+      saveRot = transform.rotation;
+      target = t;
+      saveTarget = t;
     }
     else {
       saveTarget = target;

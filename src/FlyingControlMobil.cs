@@ -33,7 +33,7 @@ public class FlyingControlMobil : MonoBehaviour
     // if there is at least one, otherwise zero
     if (fingers != 0) 
     {
-      // look all the active fingers...
+      // look all the active fingers, up to the first one on a button...
       for(int i=0;i<fingers;i++)
       {
         // take one
@@ -43,10 +43,12 @@ public class FlyingControlMobil : MonoBehaviour
         if (guiUp.HitTest(finger.position)) 
         {
           valeur = 1f;
+          break;
         }
         else if (guiDown.HitTest(finger.position)) 
         {
           valeur = -1f;
+          break;
         }
         else 
         {

@@ -152,7 +152,7 @@ public class GroupChat : BaseChat, IEnumerable
                     }
                     else
                     {
-                        return;
+                        break;
                     }
                 }
             }

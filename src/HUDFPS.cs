@@ -56,12 +56,16 @@ public class HUDFPS : MonoBehaviour
 
     void OnDisable()
     {
+        if (!guiText)
+            return;
         guiText.text = string.Empty;
         guiText.enabled = false;
     }
 
     void OnEnable()
     {
+        if (!guiText)
+            return;
         guiText.enabled = true;
     }
 }

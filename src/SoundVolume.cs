@@ -48,9 +48,9 @@ public class SoundVolume : MonoBehaviour {
             mesh.vertices = vertices;
             mesh.uv = uv;
         }
-        if (Camera.current != null)
+        if (Camera.main != null)
         {
-            transform.LookAt(Camera.current.transform);
+            transform.LookAt(Camera.main.transform);
         }
 	}
 
@@ -92,7 +92,8 @@ public class SoundVolume : MonoBehaviour {
         vertices[vertexA].y = initA;
         vertices[vertexB].y = initB;
         uv[vertexA].y = uv[vertexB].y = 1.0f;
-        
+        mesh.vertices = vertices;
+        mesh.uv = uv;
     }
     public void OnDisable()
     {

@@ -241,6 +241,11 @@ public class AvatarTests
             game.Run("touch 150 989 603", "wait 5", "click 600 300");
             Assert.Equal(G, me.transform.position.y, 3);
             while (Next() != "V.D A,B,C,X,Y,Z") { }
+
+            // Up held, and a later finger elsewhere: still climbing.
+            while (Next() != "V.O A,B,C,X,Y,Z") { }
+            game.Run("touch 50 989 543 600 300");
+            Assert.True(me.transform.position.y > G + 2.5f);
         }
     }
 
@@ -260,6 +265,14 @@ public class AvatarTests
 
             Send("V.O", "XYZABC", 6, G, 8, 0, 0, 0);
             Wait(() => Vector3.Distance(me.transform.position, new Vector3(6, G, 8)) < 0.1f);
+
+            // A movement key on the way ends the follow: the keys drive the avatar again.
+            Send("V.O", "XYZABC", 6, G, 20, 0, 0, 0);
+            Wait(() => me.transform.position.z > 10);
+            game.Run("key DownArrow 25");
+            while (Next(out p) == "V.D A,B,C,X,Y,Z") { }
+            Assert.Equal(-1f, p.GetFloat("V"));
+            Assert.True(me.transform.position.z < 10, me.transform.position.ToString());
         }
     }
 

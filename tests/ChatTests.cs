@@ -2,6 +2,7 @@
 // the others are plain clients that show their avatar to the room (so the host lists them).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Core;
@@ -97,6 +98,27 @@ public class ChatTests
             Assert.True(game.UntilScreen("text=\"Fermeture à 18h\""));
             List<string> texts = GUIFrame.Controls.Select(c => c.text).ToList();
             Assert.Equal("Bonjour à tous", texts[texts.IndexOf("Fermeture à 18h") - 1]);
+
+            // A tap on a line's link opens that link only.
+            SFSObject link = new SFSObject();
+            link.PutUtfString("M", "http://virtual-visit.example/un");
+            guide.Send(new ExtensionRequest("D.E", link));
+            link.PutUtfString("M", "http://virtual-visit.example/deux");
+            guide.Send(new ExtensionRequest("D.E", link));
+            Assert.True(game.UntilScreen("text=\"http://virtual-visit.example/deux\""));
+            TextWriter console = Console.Out;
+            StringWriter printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                game.Click(Control("http://virtual-visit.example/un"));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("OpenPopup(http://virtual-visit.example/un, )", printed.ToString());
+            Assert.DoesNotContain("deux", printed.ToString());
         }
     }
 

@@ -146,6 +146,9 @@ public class VoiceChatTests
             source.clip.GetData(played, 0);
             Assert.InRange(played.Max(), 0.48f, 0.52f);
             Assert.True(meter.enabled);
+            game.Run("wait 2");
+            Vector3 toCamera = (Camera.main.transform.position - meter.transform.position).normalized;
+            Assert.True(Vector3.Distance(toCamera, meter.transform.forward) < 0.01f, "the meter does not face the camera");
 
             speaker.Send(new ExtensionRequest("M.D", Floats("m", false)));
             Assert.True(game.UntilScreen("micro=muteMicro"), game.Screen);

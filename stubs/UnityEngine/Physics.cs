@@ -261,16 +261,20 @@ namespace UnityEngine
             set { SetDestination(value); }
         }
 
-        /// <summary>Straight-line distance to the destination; 0 without one (the agent loses it when disabled).</summary>
-        public float remainingDistance => path && enabled ? Vector3.Distance(transform.position, target) : 0f;
+        /// <summary>A new destination's path is computed at the agent's next step, which runs after Update, as Unity's navigation update.</summary>
+        public bool pathPending { get; private set; }
+
+        /// <summary>Straight-line distance to the destination; 0 without one or while its path is pending (the agent loses it when disabled).</summary>
+        public float remainingDistance => path && enabled && !pathPending ? Vector3.Distance(transform.position, target) : 0f;
 
         public bool SetDestination(Vector3 point)
         {
             target = new Vector3(point.x, Physics.GroundHeight(Physics.Ground()), point.z);
+            pathPending = true;
             return path = true;
         }
 
-        internal override void EnabledFlagChanged() => path = false;
+        internal override void EnabledFlagChanged() => path = pathPending = false;
 
         internal static void StepAll(IEnumerable<GameObject> objects)
         {
@@ -279,6 +283,7 @@ namespace UnityEngine
                 NavMeshAgent agent = go.GetComponent<NavMeshAgent>();
                 if (agent != null && agent.enabled && agent.path && go.Live)
                 {
+                    agent.pathPending = false;
                     Vector3 p = agent.transform.position, d = agent.target - p;
                     float step = agent.speed * Time.deltaTime;
                     agent.transform.position = d.magnitude <= step ? agent.target : p + d.normalized * step;

@@ -56,8 +56,8 @@ namespace UnityEngine
                 }
             }
             Call("FixedUpdate", null);
-            NavMeshAgent.StepAll(objects);
             Call("Update", null);
+            NavMeshAgent.StepAll(objects);
             StepCoroutines();
             Animation.StepAll(objects);
             Call("LateUpdate", null);
