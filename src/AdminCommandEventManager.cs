@@ -61,14 +61,14 @@ public class AdminCommandEventManager {
       else
         command = line.Substring(0,separator).ToUpper();
 		
-      if(command == "/KICK") {
+      if(command == "/KICK" && separator != -1) {
         SFSObject param = new SFSObject();
         param.PutUtfString("N", line.Substring(separator+1));
         me.Properties["("] = Environment.TickCount & Int32.MaxValue;
         sfs.Send(new ExtensionRequest(this.command + "K",param));
         return true;
       }
-      if(command == "/ADMIN_MESSAGE") {
+      if(command == "/ADMIN_MESSAGE" && separator != -1) {
         SFSObject param = new SFSObject();
         param.PutUtfString("M", line.Substring(separator+1));
         sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;

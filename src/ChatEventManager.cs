@@ -61,6 +61,7 @@ public class ChatEventManager
 		}
 		catch (Exception e)
 		{
+			Debug.Log("AddGroupMessage " + e);
 		}
 	}
 	
@@ -78,6 +79,7 @@ public class ChatEventManager
 		}
 		catch (Exception e)
 		{
+			Debug.Log("RemoveGroupMember " + e);
 		}
 	}
 		
@@ -98,6 +100,7 @@ public class ChatEventManager
 		}
 		catch (Exception e)
 		{
+			Debug.Log("AddGroupChat " + e);
 		}
 	}
 	
@@ -117,6 +120,7 @@ public class ChatEventManager
 		}
 		catch (Exception e)
 		{
+			Debug.Log("AddGroupMember " + e);
 		}
 	}
 	
@@ -140,6 +144,7 @@ public class ChatEventManager
 		}
 		catch (Exception e)
 		{
+			Debug.Log("AddPrivateMessage " + e);
 		}
 	}
 

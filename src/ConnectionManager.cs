@@ -381,6 +381,7 @@ public class ConnectionManager : MonoBehaviour {
         }
         catch (System.Exception e)
         {
+            Debug.Log("OnUserLeaveRoom " + e);
         }
     }
 
@@ -460,6 +461,7 @@ public class ConnectionManager : MonoBehaviour {
         }
         catch (System.Exception e)
         {
+            Debug.Log("OnLoginError " + e);
         }
     }
 

@@ -104,7 +104,7 @@ public class MicroEventManager
 		User sender = ConnectionManager.Instance.GetSFSClient.LastJoinedRoom.GetUserById(packet.NetworkId);
 		if (sender == null) return;
         object playerGo;
-		if (!sender.Properties.TryGetValue("GO", out playerGo) && playerGo == null) return;
+		if (!sender.Properties.TryGetValue("GO", out playerGo) || playerGo == null) return;
 		GameObject playerInGame = (GameObject)playerGo;
         VoiceChatPlayer vcp = playerInGame.GetComponent<VoiceChatPlayer>();
         if (vcp == null) return;

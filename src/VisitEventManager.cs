@@ -180,13 +180,13 @@ public class VisitEventManager
         public void GetVisitList()
         {
                 SmartFox sfs = ConnectionManager.Instance.GetSFSClient;
-                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
 
                 if (!sfs.IsConnected)
                 {
                         ConnectionManager.Instance.Reset();
                         return;
                 }
+                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
 
                 ISFSObject parameters = new SFSObject();
                 sfs.Send(new ExtensionRequest(command + "A", parameters));
@@ -195,7 +195,6 @@ public class VisitEventManager
         public void CreateEventRoom(String uid)
         {
                 SmartFox sfs = ConnectionManager.Instance.GetSFSClient;
-                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
 
                 SFSObject parameters = new SFSObject();
                 parameters.PutUtfString("a", uid);
@@ -205,13 +204,13 @@ public class VisitEventManager
                         ConnectionManager.Instance.Reset();
                         return;
                 }
+                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
                 sfs.Send(new ExtensionRequest(command + "D", parameters));
         }
 
         public void OpenEvent(String uid)
         {
                 SmartFox sfs = ConnectionManager.Instance.GetSFSClient;
-                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
 
                 SFSObject parameters = new SFSObject();
                 parameters.PutUtfString("a", uid);
@@ -221,13 +220,13 @@ public class VisitEventManager
                         ConnectionManager.Instance.Reset();
                         return;
                 }
+                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
                 sfs.Send(new ExtensionRequest(command + "B", parameters));
         }
 
         public void CloseEvent(string uid)
         {
                 SmartFox sfs = ConnectionManager.Instance.GetSFSClient;
-                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
 
                 SFSObject parameters = new SFSObject();
                 parameters.PutUtfString("a", uid);
@@ -237,6 +236,7 @@ public class VisitEventManager
                         ConnectionManager.Instance.Reset();
                         return;
                 }
+                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
                 sfs.Send(new ExtensionRequest(command + "C", parameters));
         }
 
@@ -247,13 +247,13 @@ public class VisitEventManager
                 guideTimer = Time.realtimeSinceStartup;
 
                 SmartFox sfs = ConnectionManager.Instance.GetSFSClient;
-                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
 
                 if (!sfs.IsConnected)
                 {
                         ConnectionManager.Instance.Reset();
                         return;
                 }
+                sfs.MySelf.Properties["("] = Environment.TickCount & Int32.MaxValue;
                 sfs.Send(new ExtensionRequest(command + "F", new SFSObject()));
         }
 }
