@@ -164,12 +164,13 @@ public class AnimateMyAvatar : MonoBehaviour
 	{
 			// Camera.current is null outside rendering, so the name tag and mic icon turn to face the
 			// main camera, when one exists.
-			if(Camera.main!=null)
+			Camera mainCamera=Camera.main;
+			if(mainCamera!=null)
 			{
-				nameObject.transform.LookAt(Camera.main.transform);
+				nameObject.transform.LookAt(mainCamera.transform);
 				if(useMicro)
 				{
-					pictoMicro.transform.LookAt(Camera.main.transform);					
+					pictoMicro.transform.LookAt(mainCamera.transform);					
 				}
 			}
 			

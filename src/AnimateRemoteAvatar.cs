@@ -98,10 +98,11 @@ public class AnimateRemoteAvatar : MonoBehaviour {
 	}
 	
 	void FixedUpdate() {
-		if (Camera.main != null) {
-			nameObject.transform.LookAt(Camera.main.transform);
+		Camera mainCamera = Camera.main;
+		if (mainCamera != null) {
+			nameObject.transform.LookAt(mainCamera.transform);
 			if (useMicro) {
-				pictoMicro.transform.LookAt(Camera.main.transform);
+				pictoMicro.transform.LookAt(mainCamera.transform);
 			}
 		}
 		

@@ -10,8 +10,9 @@ public class Billboard : MonoBehaviour {
 	}
 	
 	void LateUpdate() {
-		if (Camera.main != null) {
-			transform.LookAt(Camera.main.transform);
+		Camera mainCamera = Camera.main;
+		if (mainCamera != null) {
+			transform.LookAt(mainCamera.transform);
 		}
 	}
 }

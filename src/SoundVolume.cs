@@ -48,9 +48,10 @@ public class SoundVolume : MonoBehaviour {
             mesh.vertices = vertices;
             mesh.uv = uv;
         }
-        if (Camera.main != null)
+        Camera mainCamera = Camera.main;
+        if (mainCamera != null)
         {
-            transform.LookAt(Camera.main.transform);
+            transform.LookAt(mainCamera.transform);
         }
 	}
 
