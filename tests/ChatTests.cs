@@ -2,7 +2,6 @@
 // the others are plain clients that show their avatar to the room (so the host lists them).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Core;
@@ -106,19 +105,9 @@ public class ChatTests
             link.PutUtfString("M", "http://virtual-visit.example/deux");
             guide.Send(new ExtensionRequest("D.E", link));
             Assert.True(game.UntilScreen("text=\"http://virtual-visit.example/deux\""));
-            TextWriter console = Console.Out;
-            StringWriter printed = new StringWriter();
-            Console.SetOut(printed);
-            try
-            {
-                game.Click(Control("http://virtual-visit.example/un"));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("OpenPopup(http://virtual-visit.example/un, )", printed.ToString());
-            Assert.DoesNotContain("deux", printed.ToString());
+            string printed = Game.Printed(() => game.Click(Control("http://virtual-visit.example/un")));
+            Assert.Contains("OpenPopup(http://virtual-visit.example/un, )", printed);
+            Assert.DoesNotContain("deux", printed);
         }
     }
 

@@ -126,6 +126,23 @@ public sealed class Game : IDisposable
         sfs.Send(new ExtensionRequest("V.C", v));
     }
 
+    // What the client prints (logs, external calls, sounds, movies) while the action runs.
+    public static string Printed(Action action)
+    {
+        TextWriter console = Console.Out;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
+    }
+
     public void Run(params string[] lines)
     {
         foreach (string line in lines)

@@ -1,6 +1,4 @@
 // Job 15: the interactive objects' windows, filled from the posters file.
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -20,16 +18,13 @@ public class InteractiveObjectTests
     [Fact]
     public void TapOpensTheStatueWindowWithItsMedia()
     {
-        TextWriter console = Console.Out;
-        StringWriter printed = new StringWriter();
         using (Game game = new Game())
         {
             OpenStatue(game);
             Assert.True(GameObject.Find("ZoomCamera").camera.enabled);
             Assert.True(game.UntilScreen("image=\"" + Posters + "statue-preview.png\""), game.Screen);
             Assert.True(game.UntilScreen("image=\"" + Posters + "statue.png\""), game.Screen);
-            Console.SetOut(printed);
-            try
+            string printed = Game.Printed(() =>
             {
                 game.Run("press x");
                 Assert.True(game.UntilScreen("Histoire de saint Grat : Lecture"));
@@ -38,14 +33,10 @@ public class InteractiveObjectTests
                 game.Run("press z", "wait 2");
                 Assert.Contains("Histoire de saint Grat : Arrêt", game.Screen);
                 game.Run("press La procession", "press En savoir plus");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("AudioSource.Play " + Posters + "saint-grat.wav samples=8000", printed.ToString());
-            Assert.Contains("Handheld.PlayFullScreenMovie " + Posters + "procession.mp4", printed.ToString());
-            Assert.Contains("Application.ExternalCall OpenPopup(" + Posters + "saint-grat.html, En savoir plus)", printed.ToString());
+            });
+            Assert.Contains("AudioSource.Play " + Posters + "saint-grat.wav samples=8000", printed);
+            Assert.Contains("Handheld.PlayFullScreenMovie " + Posters + "procession.mp4", printed);
+            Assert.Contains("Application.ExternalCall OpenPopup(" + Posters + "saint-grat.html, En savoir plus)", printed);
             game.Run("press Fermer", "wait 3");
             Assert.DoesNotContain("Statue de saint Grat", game.Screen);
             Assert.True(Camera.main.enabled);
