@@ -443,7 +443,6 @@ public class AnimateMyAvatar : MonoBehaviour
 	/// </summary>
 	public void LetsGoIdle(Vector3 position, Quaternion quat)
 	{		
-		Transform theChair=transform;
 		isFlying=false;
 		navAgent.enabled=false;
 		follow=null;
@@ -451,12 +450,12 @@ public class AnimateMyAvatar : MonoBehaviour
 		transform.rotation=quat;
 		
 		if(ConnectionManager.Instance.GetExtensionManager!=null)
-		ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(theChair.position,theChair.rotation);
+		ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(transform.position,transform.rotation);
 		oldMove=0;
 		oldRotation=0;
 		passedTime=0;
-		oldPosition=theChair.position;
-		oldQuaternion=theChair.rotation;
+		oldPosition=transform.position;
+		oldQuaternion=transform.rotation;
 		
 	}
 	
@@ -467,17 +466,16 @@ public class AnimateMyAvatar : MonoBehaviour
 	public void LetsGoIdle()
 	{	
 		
-		Transform theChair=transform;
 		navAgent.enabled=false;
 		follow=null;
 		
 		if(ConnectionManager.Instance.GetExtensionManager!=null)
-		ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(theChair.position,theChair.rotation);
+		ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(transform.position,transform.rotation);
 		oldMove=0;
 		oldRotation=0;
 		passedTime=0;
-		oldPosition=theChair.position;
-		oldQuaternion=theChair.rotation;
+		oldPosition=transform.position;
+		oldQuaternion=transform.rotation;
 	}
 	
 	void SendMovementToTheServer(float rot, float move)
@@ -489,17 +487,14 @@ public class AnimateMyAvatar : MonoBehaviour
 		{
 			if(passedTime>=0.25f)
 			{
-				
-				Transform theChair=transform;
-				
-				if(oldPosition!=theChair.position || oldQuaternion!=theChair.rotation)
+				if(oldPosition!=transform.position || oldQuaternion!=transform.rotation)
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarIsColliding(theChair.position,theChair.rotation.eulerAngles);
+					ConnectionManager.Instance.GetExtensionManager.AvatarIsColliding(transform.position,transform.rotation.eulerAngles);
 					passedTime=0;
 					oldMove=0;
 					oldRotation=0;
-					oldPosition=theChair.position;
-					oldQuaternion=theChair.rotation;
+					oldPosition=transform.position;
+					oldQuaternion=transform.rotation;
 				}
 			}
 			return;
@@ -511,40 +506,38 @@ public class AnimateMyAvatar : MonoBehaviour
 		
 		if(move==0.0f && rot==0.0f)
 		{
-			Transform theChair=transform;
 			
 			// Going from moving only to still sends a stop with the position, from turning only it
 			// sends the rotation, and from both it sends a full idle pose.
 			if(oldMove!=0 && oldRotation==0)
 			{
 				
-				ConnectionManager.Instance.GetExtensionManager.AvatarStopMove(theChair.position);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStopMove(transform.position);
 				oldMove=0;
 				
-				oldPosition=theChair.position;
+				oldPosition=transform.position;
 			}
 			else if(oldMove==0 && oldRotation!=0)
 			{
-				ConnectionManager.Instance.GetExtensionManager.AvatarStopRotation(theChair.rotation);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStopRotation(transform.rotation);
 				
 				oldRotation=0;
-				oldQuaternion=theChair.rotation;
+				oldQuaternion=transform.rotation;
 			}
 			else if(oldMove!=0 && oldRotation!=0)
 			{
-				ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(theChair.position,theChair.rotation);
+				ConnectionManager.Instance.GetExtensionManager.AvatarIsIdle(transform.position,transform.rotation);
 				
 				oldMove=0;
 				oldRotation=0;
 				passedTime=0;
-				oldPosition=theChair.position;
-				oldQuaternion=theChair.rotation;
+				oldPosition=transform.position;
+				oldQuaternion=transform.rotation;
 			}
 			
 		}
 		else if(move!=0.0f && rot!=0.0f)
 		{//start move and start rotation
-			Transform theChair=transform;
 			
 			if(oldMove==0 && oldRotation==0)
 			{
@@ -560,27 +553,27 @@ public class AnimateMyAvatar : MonoBehaviour
 				// move code goes with it only if it changed. For example, old (1, 0) and new (1,
 				// 1) sends the position and rot 1.
 				if(move==oldMove)
-				ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(theChair.position,rot);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(transform.position,rot);
 				else
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(theChair.position,move,rot);
+					ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(transform.position,move,rot);
 					oldMove=move;
 				}
 				
-				oldPosition=theChair.position;
+				oldPosition=transform.position;
 				oldRotation=rot;
 			}
 			else if(oldMove==0 && oldRotation!=0)
 			{
 				if(rot==oldRotation)
-				ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(theChair.rotation,move);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(transform.rotation,move);
 				else
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(theChair.rotation,move, rot);
+					ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(transform.rotation,move, rot);
 					oldRotation=rot;
 				}
 				
-				oldQuaternion=theChair.rotation;
+				oldQuaternion=transform.rotation;
 				oldMove=move;
 			}
 			else
@@ -589,9 +582,9 @@ public class AnimateMyAvatar : MonoBehaviour
 				// codes are resent and the throttle timer restarts.
 				if(move!=oldMove || rot!=oldRotation)
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(theChair.position,theChair.rotation,move,rot);
-					oldPosition=theChair.position;
-					oldQuaternion=theChair.rotation;
+					ConnectionManager.Instance.GetExtensionManager.AvatarStartMoveStartRotation(transform.position,transform.rotation,move,rot);
+					oldPosition=transform.position;
+					oldQuaternion=transform.rotation;
 					oldMove=move;
 					oldRotation=rot;
 					passedTime=0;
@@ -601,7 +594,6 @@ public class AnimateMyAvatar : MonoBehaviour
 		}
 		else if(move!=0.0f && rot==0.0f)
 		{//start move only
-			Transform theChair=transform;
 			
 			if(oldMove==0 && oldRotation==0)
 			{
@@ -615,19 +607,19 @@ public class AnimateMyAvatar : MonoBehaviour
 				// rotation is needed; otherwise the full pose and the new move code are sent.
 				if(oldMove==move)
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStopRotationContinueMove(theChair.rotation);
+					ConnectionManager.Instance.GetExtensionManager.AvatarStopRotationContinueMove(transform.rotation);
 					oldRotation=0;
-					oldQuaternion=theChair.rotation;
+					oldQuaternion=transform.rotation;
 				}
 				else 
 				{
 				
-				ConnectionManager.Instance.GetExtensionManager.AvatarStopRotationContinueMove(theChair.position,theChair.rotation,move);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStopRotationContinueMove(transform.position,transform.rotation,move);
 					
 				oldMove=move;
 				oldRotation=0;
-				oldPosition=theChair.position;
-				oldQuaternion=theChair.rotation;
+				oldPosition=transform.position;
+				oldQuaternion=transform.rotation;
 				passedTime=0;
 				
 				}
@@ -636,16 +628,16 @@ public class AnimateMyAvatar : MonoBehaviour
 			{
 				if(move!=oldMove)
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStartMove(theChair.position,move);
+					ConnectionManager.Instance.GetExtensionManager.AvatarStartMove(transform.position,move);
 					oldMove=move;
-					oldPosition=theChair.position;
+					oldPosition=transform.position;
 				}
 			}
 			else if(oldMove==0 && oldRotation!=0)
 			{
-				ConnectionManager.Instance.GetExtensionManager.AvatarStartMove(theChair.rotation,move);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStartMove(transform.rotation,move);
 				oldMove=move;
-				oldQuaternion=theChair.rotation;
+				oldQuaternion=transform.rotation;
 			}
 		}
 		else
@@ -659,40 +651,37 @@ public class AnimateMyAvatar : MonoBehaviour
 			}
 			else if(oldMove==0 && oldRotation!=0)
 			{
-				Transform theChair=transform;
 				if(rot!=oldRotation)
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStartRotation(theChair.rotation,rot);
-					oldQuaternion=theChair.rotation;
+					ConnectionManager.Instance.GetExtensionManager.AvatarStartRotation(transform.rotation,rot);
+					oldQuaternion=transform.rotation;
 					oldRotation=rot;
 				}					
 			}
 			else if(oldMove!=0 && oldRotation!=0)
 			{
-				Transform theChair=transform;
 				if(oldRotation==rot)
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStopMoveContinueRotation(theChair.position);
+					ConnectionManager.Instance.GetExtensionManager.AvatarStopMoveContinueRotation(transform.position);
 					oldMove=0;
-					oldPosition=theChair.position;
+					oldPosition=transform.position;
 				}
 				else
 				{
-					ConnectionManager.Instance.GetExtensionManager.AvatarStopMoveContinueRotation(theChair.position,theChair.rotation,rot);
-					oldQuaternion=theChair.rotation;
+					ConnectionManager.Instance.GetExtensionManager.AvatarStopMoveContinueRotation(transform.position,transform.rotation,rot);
+					oldQuaternion=transform.rotation;
 					oldMove=0;
 					oldRotation=rot;
-					oldPosition=theChair.position;
+					oldPosition=transform.position;
 					passedTime=0;
 				}
 				
 			}
 			else if(oldMove!=0 && oldRotation==0)
 			{
-				Transform theChair=transform;
-				ConnectionManager.Instance.GetExtensionManager.AvatarStartRotation(theChair.position,rot);
+				ConnectionManager.Instance.GetExtensionManager.AvatarStartRotation(transform.position,rot);
 				oldRotation=rot;
-				oldPosition=theChair.position;
+				oldPosition=transform.position;
 				
 			}
 			
