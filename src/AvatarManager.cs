@@ -233,11 +233,11 @@ public class AvatarManager {
 		
 		object theGameObject;
 		if (user.Properties.TryGetValue("GO", out theGameObject)) {
-			GameObject pnj2 = (GameObject)theGameObject;
+			GameObject remoteAvatar = (GameObject)theGameObject;
 			
-			VisitEventManager.CleanGuideList(pnj2);
+			VisitEventManager.CleanGuideList(remoteAvatar);
 			
-			GameObject.Destroy(pnj2);
+			GameObject.Destroy(remoteAvatar);
 			// Removing the key lets a later RemoteAvatarEnterRoom build the avatar again.
 			user.Properties.Remove("GO");
 		}

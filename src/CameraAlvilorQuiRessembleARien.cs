@@ -40,7 +40,7 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
   private Quaternion saveRot;
   private Quaternion avatarRot;
   private AudioListener listener;
-  private float prout = 0.0f;
+  private float progress = 0.0f;
   private float dist = 0.0f;
   private float speed = 0.0f;  
   public float smooth = 1.0f;  
@@ -111,15 +111,15 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
         temps = Time.time;                       
         dist = (savePos - posidep).sqrMagnitude;
         speed = dist/(this.smooth);
-        prout = Time.deltaTime * speed;
+        progress = Time.deltaTime * speed;
       }
       if( Time.time >= (float)(temps+(this.smooth))) {
         changeTarget = !changeTarget;
       }
       else {
-        prout += Time.deltaTime * speed;
+        progress += Time.deltaTime * speed;
       }
-      float rate = dist > 0.0f ? prout/dist : 1.0f;
+      float rate = dist > 0.0f ? progress/dist : 1.0f;
       smoothChange(savePos,posidep,saveRot,rotdep,rate);
     }
     else {  // Move / resume to a set camera position and values

@@ -360,11 +360,11 @@ public class ConnectionManager : MonoBehaviour {
         }
         else
         {
-            object gameObject;
-            if (changedVars.Contains("m") && user.Properties.TryGetValue("GO", out gameObject) && gameObject != null)
+            object avatarObject;
+            if (changedVars.Contains("m") && user.Properties.TryGetValue("GO", out avatarObject) && avatarObject != null)
             {
-                GameObject v_gameObject = gameObject as GameObject;
-                v_gameObject.GetComponent<AnimateRemoteAvatar>().ShowMicroPicto(user.GetVariable("m").GetBoolValue());
+                GameObject avatar = avatarObject as GameObject;
+                avatar.GetComponent<AnimateRemoteAvatar>().ShowMicroPicto(user.GetVariable("m").GetBoolValue());
             }
         }
     }

@@ -145,29 +145,29 @@ public class VisitEventManager
                 int count = param.Size();
                 GuidedVisit[] list = new GuidedVisit[count];
                 SFSObject info;
-                GuidedVisit temp;
+                GuidedVisit visit;
                 for (int i = 0; i < count; i++)
                 {
                         info = (SFSObject)param.GetSFSObject(i.ToString());
-                        temp = new GuidedVisit();
-                        temp.title = info.GetUtfString("=");
-                        temp.uid = info.GetUtfString("a");
-                        temp.status = (RoomFlag)info.GetInt("F");
-                        temp.start = DateTime.Parse(info.GetUtfString("s").Substring(0, 19));
+                        visit = new GuidedVisit();
+                        visit.title = info.GetUtfString("=");
+                        visit.uid = info.GetUtfString("a");
+                        visit.status = (RoomFlag)info.GetInt("F");
+                        visit.start = DateTime.Parse(info.GetUtfString("s").Substring(0, 19));
                         string s = info.GetUtfString("t");
                         if (s.Length > 8)
                         {
-                                temp.end = DateTime.Parse(info.GetUtfString("t"));
+                                visit.end = DateTime.Parse(info.GetUtfString("t"));
                         }
                         else
                         {
                                 TimeSpan ts;
                                 if (TimeSpan.TryParse(info.GetUtfString("t"), out ts))
-                                        temp.end = temp.start.Add(ts);
+                                        visit.end = visit.start.Add(ts);
                         }
 
-                        temp.canModif = info.ContainsKey("i");
-                        list[i] = temp;
+                        visit.canModif = info.ContainsKey("i");
+                        list[i] = visit;
                 }
                 InteractiveMenuManager.Instance.ComputeVisitList(list);
         }

@@ -7,8 +7,8 @@ using UnityEngine;
 
 public class VisitWindow
 {
-    private readonly string[] optionText1 = new string[] { "VISITES", "COMMANDES" };
-    private readonly string[] optionText2 = new string[] { "VISITES", "COMMANDES", "ETAPES" };
+    private readonly string[] startingRoomOptions = new string[] { "VISITES", "COMMANDES" };
+    private readonly string[] eventRoomOptions = new string[] { "VISITES", "COMMANDES", "ETAPES" };
     private Rect adminWindow;
     private bool show;
     private GUIStyle interactionStyle;
@@ -100,11 +100,11 @@ public class VisitWindow
             GUI.Box(selectionRect, string.Empty);
             if (ConnectionManager.Instance.GetSFSClient.LastJoinedRoom.Name == ConnectionManager.startingRoom)
             {
-                selectedOption = GUI.SelectionGrid(selectionRect, selectedOption, optionText1, 1, interactionStyle);
+                selectedOption = GUI.SelectionGrid(selectionRect, selectedOption, startingRoomOptions, 1, interactionStyle);
             }
             else
             {
-                selectedOption = GUI.SelectionGrid(selectionRect, selectedOption, optionText2, 1, interactionStyle);
+                selectedOption = GUI.SelectionGrid(selectionRect, selectedOption, eventRoomOptions, 1, interactionStyle);
             }
             GUI.Box(new Rect(adminWindow.x, adminWindow.y, adminWindow.width, 23), "Administration");
             DisplayOptions(new Rect(adminWindow.x + 99, adminWindow.y + 22, adminWindow.width - 99, adminWindow.height - 23), (Option)selectedOption, level);
