@@ -23,7 +23,7 @@ public class AdminCommandEventManager {
   public void MoveMe(SFSObject param) {
     object levelobject;
     if(ConnectionManager.Instance.GetSFSClient.MySelf.Properties.TryGetValue("i", out levelobject)) {
-      AuthorizationLevel mylevel = (AuthorizationLevel)(int)levelobject;
+      AuthorizationLevel mylevel = (AuthorizationLevel)levelobject;
       if(mylevel==AuthorizationLevel.ADMIN
          || mylevel==AuthorizationLevel.GUIDE) {
         return;
@@ -48,7 +48,7 @@ public class AdminCommandEventManager {
       if(!me.Properties.TryGetValue("i", out levelobject)) {
         return false;
       }
-      AuthorizationLevel mylevel = (AuthorizationLevel)(int)levelobject;
+      AuthorizationLevel mylevel = (AuthorizationLevel)levelobject;
       if(mylevel!=AuthorizationLevel.ADMIN
          && mylevel!=AuthorizationLevel.GUIDE) {
         return false;

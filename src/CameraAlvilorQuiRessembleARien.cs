@@ -113,7 +113,7 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
         speed = dist/(this.smooth);
         progress = Time.deltaTime * speed;
       }
-      if( Time.time >= (float)(temps+(this.smooth))) {
+      if( Time.time >= temps+this.smooth) {
         changeTarget = !changeTarget;
       }
       else {

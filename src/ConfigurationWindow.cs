@@ -58,7 +58,7 @@ public class ConfigurationWindow
         SmartFox sfs = ConnectionManager.Instance.GetSFSClient;
         object val;
 
-        if (sfs == null || !sfs.MySelf.Properties.TryGetValue("i", out val) || (int)val == 7 || VoiceChatRecorder.Instance.AvailableDevices.Length <= 1)
+        if (sfs == null || !sfs.MySelf.Properties.TryGetValue("i", out val) || (AuthorizationLevel)val == AuthorizationLevel.GUEST || VoiceChatRecorder.Instance.AvailableDevices.Length <= 1)
         {
             microList = null;
         }
@@ -184,7 +184,7 @@ public class ConfigurationWindow
         if(tmp != chatSound)
         {
             chatSound = tmp;
-            ChatManager.Instance.EnableAudioNotification(chatSound == 0 ? true : false);
+            ChatManager.Instance.EnableAudioNotification(chatSound == 0);
         }
 
         if (microList != null)

@@ -298,7 +298,7 @@ public class ConnectionManager : MonoBehaviour {
 
         object group;
         if (smartFox != null && smartFox.MySelf.Properties.TryGetValue("i", out group)
-            && (int)group != 7)
+            && (AuthorizationLevel)group != AuthorizationLevel.GUEST)
         {
             if (VoiceChatRecorder.Instance != null)
             {

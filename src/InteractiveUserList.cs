@@ -274,10 +274,10 @@ public class InteractiveUserList : System.IDisposable
         GUILayout.Space(5);
         object level;
 
-        // The local user's "i" property holds an integer level. Without it, or below ADMIN and
+        // The local user's "i" property holds its AuthorizationLevel. Without it, or below ADMIN and
         // GUIDE, only private chat is offered.
         if ( ConnectionManager.Instance.GetSFSClient.MySelf.Properties.TryGetValue("i", out level) ) {
-            AuthorizationLevel authLevel = (AuthorizationLevel)((int)level);
+            AuthorizationLevel authLevel = (AuthorizationLevel)level;
 
             if (authLevel == AuthorizationLevel.ADMIN || authLevel == AuthorizationLevel.GUIDE) {
 

@@ -95,8 +95,7 @@ public class MicroEventManager
 		int fromId = parts.GetInt("U");
 		if (fromId == ConnectionManager.Instance.GetSFSClient.MySelf.Id) return;
 
-		VoiceChatPacket packet;
-		packet = new VoiceChatPacket();
+		VoiceChatPacket packet = new VoiceChatPacket();
 		packet.Length = parts.GetInt("k");
 		packet.NetworkId = fromId;
 		packet.Compression = (VoiceChatCompression)parts.GetByte("F");
@@ -108,7 +107,7 @@ public class MicroEventManager
 		GameObject playerInGame = (GameObject)playerGo;
         VoiceChatPlayer vcp = playerInGame.GetComponent<VoiceChatPlayer>();
         if (vcp == null) return;
-		playerInGame.GetComponent<VoiceChatPlayer>().OnNewSample(packet);
+		vcp.OnNewSample(packet);
 	}
 
     /// <summary>
