@@ -270,21 +270,21 @@ public class InteractiveMenuManager : MonoBehaviour
         width = 55;
         height = 45;
 
-        if (GUI.Button(new Rect(Screen.width - width, y, height, height), new GUIContent(string.Empty, "b"), "DisconnectButton"))
+        if (GUI.Button(new Rect(Screen.width - width, y, height, height), new GUIContent(string.Empty, TooltipType.LOGOUT), "DisconnectButton"))
         {
             disconnectionPopup = !disconnectionPopup;
         }
 
         ++left;
 
-        if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "c"), "ConfigButton"))
+        if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.OPTIONS), "ConfigButton"))
         {
             config.Enable();
         }
 
         ++left;
 
-        if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "a"), "MapButton"))
+        if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.MAP), "MapButton"))
         {
             MapManager.Instance.Toggle();
         }
@@ -293,7 +293,7 @@ public class InteractiveMenuManager : MonoBehaviour
 
         if (cathedraleZoom)
         {
-            if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "h"), "ZoomAvatar"))
+            if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.AVATAR), "ZoomAvatar"))
             {
                 if (zoomCamera != null)
                 {
@@ -306,7 +306,7 @@ public class InteractiveMenuManager : MonoBehaviour
         }
         else
         {
-            if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "g"), "ZoomCathedrale"))
+            if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.CATHEDRALE), "ZoomCathedrale"))
             {
                 if (currentObject == null)
                 {
@@ -326,7 +326,7 @@ public class InteractiveMenuManager : MonoBehaviour
 
             if (smartFox.LastJoinedRoom.Name == ConnectionManager.startingRoom)
             {
-                if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "d"), "ParcoursButton"))
+                if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.PARCOURS), "ParcoursButton"))
                 {
                     if (currentObject == null)
                     {
@@ -338,14 +338,14 @@ public class InteractiveMenuManager : MonoBehaviour
 
                 if (level == AuthorizationLevel.ADMIN || level == AuthorizationLevel.GUIDE)
                 {
-                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "j"), "BoutonAdmin"))
+                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.ADMIN_COMMAND), "BoutonAdmin"))
                     {
                         visitWindow.Enable();
                     }
                 }
                 else
                 {
-                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "i"), "VisitList"))
+                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.VISIT_LIST), "VisitList"))
                     {
                         visitWindow.Enable();
                     }
@@ -358,7 +358,7 @@ public class InteractiveMenuManager : MonoBehaviour
             {
                 if (level == AuthorizationLevel.ADMIN || level == AuthorizationLevel.GUIDE)
                 {
-                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "j"), "BoutonAdmin"))
+                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.ADMIN_COMMAND), "BoutonAdmin"))
                     {
                         visitWindow.Enable();
                     }
@@ -373,7 +373,7 @@ public class InteractiveMenuManager : MonoBehaviour
                         }
                     }
                         
-                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, "i"), "VisitList"))
+                    if (GUI.Button(new Rect(Screen.width - left * width, y, height, height), new GUIContent(string.Empty, TooltipType.VISIT_LIST), "VisitList"))
                     {
                         visitWindow.Enable();
                     }
@@ -387,7 +387,7 @@ public class InteractiveMenuManager : MonoBehaviour
         }
         else
         {
-            if (GUI.Button(new Rect(Screen.width - left * width, y, 30, height), new GUIContent(string.Empty, "d"), "ParcoursButton"))
+            if (GUI.Button(new Rect(Screen.width - left * width, y, 30, height), new GUIContent(string.Empty, TooltipType.PARCOURS), "ParcoursButton"))
             {
                 if (currentObject == null)
                 {

@@ -75,17 +75,17 @@ public class MapManager : MonoBehaviour
 		                                "Statue de St Grat",
 		                                new Vector2(667,586),
 		                                new Vector3(-132.009f,  15.83552f, -104.1679f ),
-		                                new Vector3(0,176.3562f,0), "G"));
+		                                new Vector3(0,176.3562f,0), MapToolTipType.STGRAT));
 		points.Add( new PointOfInterest("5097e94b95bbb0.87215922",
 		                                "Porche",
 		                                new Vector2(220,259),
 		                                new Vector3(21.75237f,  15.83552f, 87.89435f),
-		                                new Vector3(0,182.7316f,0), "P"));
+		                                new Vector3(0,182.7316f,0), MapToolTipType.PORCHE));
 		points.Add( new PointOfInterest("5097e97ddff842.16583893",
 		                                "Croix",
 		                                new Vector2(160,49),
 		                                new Vector3(106.5451f,  15.83552f, 112.5389f),
-		                                new Vector3(0,154.5901f,0), "X"));
+		                                new Vector3(0,154.5901f,0), MapToolTipType.CROIX));
 	}
 	
 	public static MapManager Instance

@@ -297,22 +297,22 @@ public class VisitWindow
         float startY = zone.y + 10;
         float startX = zone.x + (zone.width - 210) * 0.5f;
 
-        if (GUI.Button(new Rect(startX, startY, 45, 45), new GUIContent(String.Empty, "l"), "KickUser"))
+        if (GUI.Button(new Rect(startX, startY, 45, 45), new GUIContent(String.Empty, TooltipType.KICK), "KickUser"))
         {
             KickUsers();
         }
 
-        if (GUI.Button(new Rect(startX + 55, startY, 45, 45), new GUIContent(String.Empty, "m"), "GiveSpeech"))
+        if (GUI.Button(new Rect(startX + 55, startY, 45, 45), new GUIContent(String.Empty, TooltipType.VOICE_ON), "GiveSpeech"))
         {
             GiveVoice();
         }
 
-        if (GUI.Button(new Rect(startX + 110, startY, 45, 45), new GUIContent(String.Empty, "n"), "RemoveSpeech"))
+        if (GUI.Button(new Rect(startX + 110, startY, 45, 45), new GUIContent(String.Empty, TooltipType.VOICE_OFF), "RemoveSpeech"))
         {
             RemoveVoice();
         }
 
-        if (GUI.Button(new Rect(startX + 165, startY, 45, 45), new GUIContent(String.Empty, "o"), "GatherButton"))
+        if (GUI.Button(new Rect(startX + 165, startY, 45, 45), new GUIContent(String.Empty, TooltipType.GATHER), "GatherButton"))
         {
             ConnectionManager.Instance.GetExtensionManager.GatherEveryone();
         }
