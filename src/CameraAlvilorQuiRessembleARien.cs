@@ -16,7 +16,6 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
   public float rotationDamping = 3.0f;
   public float xSpeed = 200.0f;
   public float ySpeed = 200.0f;
-  private float currentDistance;
   private float desiredDistance;
   private float AvatardesiredDistance;
   private float maxDistance;
@@ -50,7 +49,6 @@ public class CameraAlvilorQuiRessembleARien : MonoBehaviour {
   // Player logic to know which target the camera should fcus on 
   // (handles dual drite/cathe in the same camera)
   private string currentObject ="";
-  private string lastObject = "";
   
   private Joystick joystick;
   private FlyingControlMobil flymobil;

@@ -25,7 +25,6 @@ public class ConnectionManager : MonoBehaviour {
     private string ServersIpsFileAddress;
 
     private SmartFox smartFox;
-    private bool displayTutorial;
     private bool isDebug = false;
 
     private AvatarManager avatarManager;
@@ -431,12 +430,6 @@ public class ConnectionManager : MonoBehaviour {
 
     private void OnLogin(BaseEvent evt)
     {
-        try
-        {
-        }
-        catch (System.Exception e)
-        {
-        }
     }
 
     private void OnLoginError(BaseEvent evt)

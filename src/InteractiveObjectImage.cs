@@ -46,7 +46,7 @@ public class InteractiveObjectImage : InteractiveObjectWithPreview, IDisposable
 		{
 			image = www.texture;
 		}
-		catch (Exception e)
+		catch (Exception)
 		{
 			Debug.Log("Problem with image " + url);
 		}

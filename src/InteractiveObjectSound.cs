@@ -43,7 +43,7 @@ public class InteractiveObjectSound : InteractiveObjectAttribut, IDisposable
 			// A clip of another type throws here and is only logged.
 			sound = (AudioClip)clip;
 		}
-		catch (Exception e)
+		catch (Exception)
 		{
 			Debug.Log("Problem with sound " + url);
 		}

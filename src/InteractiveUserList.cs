@@ -14,12 +14,6 @@ using Sfs2X.Entities;
 
 public class InteractiveUserList : System.IDisposable
 {
-    private enum Menu
-    {
-        NONE = 0,
-        CONNECTED_LIST,
-    }
-
     /// <summary>
     /// With panel false, both rectangles stay zero-sized until Reset, so IsPositionInsideTheWindow
     /// reports false everywhere. Otherwise the panel is 300 px wide with a 10 px right margin and
@@ -336,7 +330,6 @@ public class InteractiveUserList : System.IDisposable
     private GUIStyle                        menuUserStyle;
     private SortedList<string, User>        connectedUser;
 
-    private Menu                            selectedMenu;
     private User                            selectedUser;
     private User                            dragging;
 }

@@ -78,7 +78,7 @@ public class UserEventManager : IDisposable
                 sfs.Send(new ExtensionRequest("U.C", new SFSObject()));
 			}
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 	}

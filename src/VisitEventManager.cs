@@ -10,8 +10,6 @@ public class VisitEventManager
 {
         private float guideTimer;
 
-        private static Dictionary<string, int> am;
-
         public VisitEventManager()
         {
                 guideTimer = 0f;

@@ -229,7 +229,6 @@ public class VisitWindow
                             if (GUILayout.Button("Créer", interactionStyle))
                             {
                                 ConnectionManager.Instance.GetExtensionManager.CreateEventRoom(g.uid);
-                                break;
                             }
                             break;
 
