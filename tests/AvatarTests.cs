@@ -1,4 +1,4 @@
-// Job 3: the own avatar moved and each change of motion reported, click-to-move and follow; job 4: the
+// The own avatar moved and each change of motion reported, click-to-move and follow; the
 // other users' avatars built, played back and removed. A plain client plays the other user.
 using System.Collections.Generic;
 using System.Linq;

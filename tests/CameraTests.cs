@@ -1,4 +1,4 @@
-// Job 14: the follow camera (drag, pinch) and the zoom camera on the cathedral; job 19: the intro.
+// The follow camera (drag, pinch) and the zoom camera on the cathedral; the intro.
 using UnityEngine;
 using Xunit;
 

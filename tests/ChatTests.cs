@@ -1,4 +1,4 @@
-// Jobs 5 to 9: public, private and group chat, admin commands, moderation; the host is one user,
+// Public, private and group chat, admin commands, moderation; the host is one user,
 // the others are plain clients that show their avatar to the room (so the host lists them).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Job 16: the configuration window (quality, volume kept in PlayerPrefs, FPS display).
+// The configuration window (quality, volume kept in PlayerPrefs, FPS display).
 using System;
 using System.IO;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 1: connecting, or offline mode when there is no usable server address.
+// Connecting, or offline mode when there is no usable server address.
 using Xunit;
 
 public class ConnectTests

@@ -1,4 +1,4 @@
-// Job 15: the interactive objects' windows, filled from the posters file.
+// The interactive objects' windows, filled from the posters file.
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Job 18: the ping timer measures the server's U.D answer while the user is in a room; promotion by an admin (U.B).
+// The ping timer measures the server's U.D answer while the user is in a room; promotion by an admin (U.B).
 using System;
 using System.Reflection;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 2: logging in and entering the world, with the login errors; job 17: leaving.
+// Logging in and entering the world, with the login errors; leaving.
 using Sfs2X;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;

@@ -1,4 +1,4 @@
-// Job 13: the map, its points of interest and the avatar's marker.
+// The map, its points of interest and the avatar's marker.
 using System.Linq;
 using Sfs2X;
 using Sfs2X.Core;

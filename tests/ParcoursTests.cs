@@ -1,4 +1,4 @@
-// Job 12: self-guided tours (ParcoursManager), and the tour rules (Parcours) both jobs rest on.
+// Self-guided tours (ParcoursManager), and the tour rules (Parcours) that they and the guided visits share.
 using System.Linq;
 using UnityEngine;
 using Xunit;

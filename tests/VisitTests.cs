@@ -1,4 +1,4 @@
-// Job 11: guided visits (events) from the visit window, with their tour for the guide.
+// Guided visits (events) from the visit window, with their tour for the guide.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 10: voice chat. The microphone's sound sent while transmitting, played on the speaker's
+// Voice chat. The microphone's sound sent while transmitting, played on the speaker's
 // avatar, the codecs and the packets on a BitStream.
 using System;
 using System.Collections.Generic;
