@@ -180,10 +180,10 @@ public class ConfigurationWindow
         y += 40;
 
         GUI.Label(new Rect(zone.x + 20, y, 250, 20), "Notification sonore : ");
-        int tmp = GUI.Toolbar(new Rect(zone.x + 290, y, 90, 20), chatSound, choiseYesNo, "toggle");
-        if(tmp != chatSound)
+        int chosenSound = GUI.Toolbar(new Rect(zone.x + 290, y, 90, 20), chatSound, choiseYesNo, "toggle");
+        if(chosenSound != chatSound)
         {
-            chatSound = tmp;
+            chatSound = chosenSound;
             ChatManager.Instance.EnableAudioNotification(chatSound == 0);
         }
 
@@ -193,20 +193,20 @@ public class ConfigurationWindow
 
             GUI.Label(new Rect(zone.x + 20, y, 80, 20), "Microphone : ");
 
-            int res = GUI.SelectionGrid(new Rect(zone.x + 100, y, 100, 20 * microList.Length), selectedMicro, microList, 1, "toggle");
+            int chosenMicro = GUI.SelectionGrid(new Rect(zone.x + 100, y, 100, 20 * microList.Length), selectedMicro, microList, 1, "toggle");
 
-            if (res != selectedMicro)
+            if (chosenMicro != selectedMicro)
             {
-                selectedMicro = res;
+                selectedMicro = chosenMicro;
                 //restart micro only if it is activated
                 if (ChatManager.Instance.ShowMicro && ChatManager.Instance.IsMicroActive)
                 {
                     VoiceChatRecorder.Instance.Transmit = false;
-                    ConnectionManager.Instance.SettingUpMicro(res);
+                    ConnectionManager.Instance.SettingUpMicro(chosenMicro);
                     VoiceChatRecorder.Instance.Transmit = true;
                 }
                 else
-                    ConnectionManager.Instance.SettingUpMicro(res);
+                    ConnectionManager.Instance.SettingUpMicro(chosenMicro);
             }
         }
 

@@ -29,8 +29,7 @@ public class HUDFPS : MonoBehaviour
         if (timeleft <= 0)
         {
             float fps = accum / frames;
-            string format = System.String.Format("{0:F2} FPS", fps);
-            guiText.text = format;
+            guiText.text = System.String.Format("{0:F2} FPS", fps);
 
             if (fps < 10)
             {
