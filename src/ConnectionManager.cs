@@ -295,9 +295,9 @@ public class ConnectionManager : MonoBehaviour {
         
         nbConnexion++;
 
-        object group;
-        if (smartFox != null && smartFox.MySelf.Properties.TryGetValue("i", out group)
-            && (AuthorizationLevel)group != AuthorizationLevel.GUEST)
+        object userLevel;
+        if (smartFox != null && smartFox.MySelf.Properties.TryGetValue("i", out userLevel)
+            && (AuthorizationLevel)userLevel != AuthorizationLevel.GUEST)
         {
             if (VoiceChatRecorder.Instance != null)
             {
