@@ -322,7 +322,7 @@ public class InteractiveMenuManager : MonoBehaviour
 
         if (smartFox != null)
         {
-            AuthorizationLevel level = (AuthorizationLevel)ConnectionManager.Instance.GetSFSClient.MySelf.Properties["i"];
+            AuthorizationLevel level = (AuthorizationLevel)smartFox.MySelf.Properties["i"];
 
             if (smartFox.LastJoinedRoom.Name == ConnectionManager.startingRoom)
             {

@@ -155,12 +155,12 @@ public class VisitEventManager
                         string s = info.GetUtfString("t");
                         if (s.Length > 8)
                         {
-                                visit.end = DateTime.Parse(info.GetUtfString("t"));
+                                visit.end = DateTime.Parse(s);
                         }
                         else
                         {
                                 TimeSpan ts;
-                                if (TimeSpan.TryParse(info.GetUtfString("t"), out ts))
+                                if (TimeSpan.TryParse(s, out ts))
                                         visit.end = visit.start.Add(ts);
                         }
 
